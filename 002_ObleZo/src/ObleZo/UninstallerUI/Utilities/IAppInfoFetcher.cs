@@ -1,0 +1,9 @@
+namespace ObleZo.UninstallerUI.Utilities;
+
+/// <summary>
+/// A narrower IAppInfoFetcher in the Utilities namespace, exposing only the install location.
+/// </summary>
+public interface IAppInfoFetcher
+{
+    string InstallLocation { get; }
+}

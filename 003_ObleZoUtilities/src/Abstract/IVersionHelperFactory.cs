@@ -1,0 +1,9 @@
+namespace ObleZo.Utilities.Abstract;
+
+/// <summary>
+/// Creates IVersionHelper instances for callers that need one.
+/// </summary>
+public interface IVersionHelperFactory
+{
+    IVersionHelper Create();
+}

@@ -1,0 +1,12 @@
+namespace ObleZo.Utilities.Enums;
+
+/// <summary>
+/// Kinds of data-store operation.
+/// </summary>
+public enum DbOperation
+{
+    Insert,
+    Update,
+    Delete,
+    Find
+}

@@ -1,0 +1,10 @@
+namespace ObleZo.Utilities.Enums;
+
+/// <summary>
+/// Whether an instance is scoped to the current user or the whole system.
+/// </summary>
+public enum InstanceScope
+{
+    USER,
+    SYSTEM
+}

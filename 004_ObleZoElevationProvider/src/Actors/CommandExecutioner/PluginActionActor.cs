@@ -1,0 +1,82 @@
+using System;
+using Akka.Actor;
+using Akka.DependencyInjection;
+using Akka.Event;
+using ObleZo.ElevationProvider.Actors.Messages.Plugin;
+using Quanero.Plugin.Core.Interface;
+
+namespace ObleZo.ElevationProvider.Actors.CommandExecutioner
+{
+    /// <summary>
+    /// Runs one plugin action per message and always answers the sender with a bool, except for an
+    /// unknown action, which gets no reply.
+    /// </summary>
+    public class PluginActionActor : ReceiveActor
+    {
+        private readonly ILoggingAdapter log = Context.GetLogger();
+        private readonly IPluginManager pluginManager;
+        public PluginActionActor(IPluginManager pluginManager)
+        {
+            Receive<PluginAction>(HandlePluginActionCommand);
+            this.pluginManager = pluginManager;
+        }
+
+        public void HandlePluginActionCommand(PluginAction pluginAction)
+        {
+            var p = pluginAction.Plugin;
+            try
+            {
+                switch (pluginAction.Method)
+                {
+                    case Quanero.Plugin.Core.PluginActionTypes.Install:
+                        pluginManager.Install(p);
+                        // Success is read back from the plugin's own state after the call, not
+                        // from a return value.
+                        Sender.Tell(p.IsInstalled);
+                        break;
+                    case Quanero.Plugin.Core.PluginActionTypes.Uninstall:
+                        pluginManager.Uninstall(p);
+                        // Uninstall and Disable report success as the negated flag, so true means
+                        // the state was cleared.
+                        Sender.Tell(!p.IsInstalled);
+                        break;
+                    case Quanero.Plugin.Core.PluginActionTypes.Enable:
+                        pluginManager.Enable(p);
+                        Sender.Tell(p.IsEnabled);
+                        break;
+                    case Quanero.Plugin.Core.PluginActionTypes.Disable:
+                        pluginManager.Disable(p);
+                        Sender.Tell(!p.IsEnabled);
+                        break;
+                    case Quanero.Plugin.Core.PluginActionTypes.CopyPrerequisitesFiles:
+                        Sender.Tell(pluginManager.CopyPrerequisitesFiles(p));
+                        break;
+                    case Quanero.Plugin.Core.PluginActionTypes.DeletePrerequisitesFiles:
+                        Sender.Tell(pluginManager.DeletePrerequisitesFiles(p));
+                        break;
+                    case Quanero.Plugin.Core.PluginActionTypes.Update:
+                        pluginManager.Update(p);
+                        Sender.Tell(p.IsUpdated);
+                        break;
+                    default:
+                        // No reply is sent here, so a caller waiting on Ask will time out.
+                        log.Error($"Unknown action {pluginAction.Method}");
+                        break;
+                }
+            }
+            catch (Exception exception)
+            {
+                // Any exception from the manager becomes a false reply, so callers cannot tell a
+                // failure from a state that simply did not change.
+                Sender.Tell(false);
+                log.Error(exception, $"Failed : {p.PluginId} {p.HostId} {pluginAction.Method} {p.Version} ");
+            }
+        }
+
+
+        public static Props GetProps(ActorSystem actorSystem)
+        {
+            return DependencyResolver.For(actorSystem).Props<PluginActionActor>();
+        }
+    }
+}

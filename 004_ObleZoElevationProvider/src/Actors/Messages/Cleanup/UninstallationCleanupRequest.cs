@@ -1,0 +1,6 @@
+namespace ObleZo.ElevationProvider.Actors.Messages.Cleanup;
+
+public class UninstallationCleanupRequest
+{
+    public UninstallationCleanupRequest() { }
+}

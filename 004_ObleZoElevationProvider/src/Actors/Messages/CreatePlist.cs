@@ -1,0 +1,6 @@
+namespace ObleZo.ElevationProvider.Actors.Messages;
+
+public class CreatePlist
+{
+    public CreatePlist() { }
+}

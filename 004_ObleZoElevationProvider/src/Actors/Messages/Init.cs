@@ -1,0 +1,6 @@
+namespace ObleZo.ElevationProvider.Actors.Messages;
+
+public class Init
+{
+    public Init() { }
+}
