@@ -1,6 +1,7 @@
 using System.IO.Abstractions;
 using System.Xml;
 using ObleZo.Utilities.Abstract;
+using IPListHelper = ObleZo.Utilities.Abstract.IPListHelper;
 using Quanero.Sharable.Common.Interface;
 using PListNet;
 using PListNet.Nodes;

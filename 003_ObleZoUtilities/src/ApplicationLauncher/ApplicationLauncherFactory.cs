@@ -4,6 +4,7 @@ using Quanero.Sharable.ApplicationComponentProvider;
 using Quanero.Sharable.Common.Enums;
 using Quanero.Sharable.Common.Interface;
 using ObleZo.Utilities.Abstract;
+using IPListHelper = ObleZo.Utilities.Abstract.IPListHelper;
 using ObleZo.Utilities.Constant;
 
 namespace ObleZo.Utilities.ApplicationLauncher
@@ -47,7 +48,7 @@ namespace ObleZo.Utilities.ApplicationLauncher
                 case PLATFORM.MAC:
                     // The Mac launcher needs the plist, version and file system helpers.
                     return new Mac(applicationComponentProvider, processHelper, pListHelper, versionHelper, fileSystem);
-                case PLATFORM.WINDOWS:
+                case PLATFORM.WIN:
                     // Windows needs the current user name instead, which it uses to scope the
                     // hard-restart kill.
                     return new Win(applicationComponentProvider, processHelper, sysUserInfo);

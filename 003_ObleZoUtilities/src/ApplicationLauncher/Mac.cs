@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using Quanero.Sharable.ApplicationComponentProvider;
 using Quanero.Sharable.Common.Interface;
 using ObleZo.Utilities.Abstract;
+using IPListHelper = ObleZo.Utilities.Abstract.IPListHelper;
 using ObleZo.Utilities.Constant;
 
 namespace ObleZo.Utilities.ApplicationLauncher

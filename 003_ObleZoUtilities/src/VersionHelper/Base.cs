@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using ObleZo.Utilities.Abstract;
 
 namespace ObleZo.Utilities.VersionHelper;
@@ -9,23 +8,10 @@ public abstract class Base : IVersionHelper
 
     public int CompareAppVersion(string existingVersion, string availableVersion)
     {
-        var existingVersionId = GetVersionId(existingVersion);
-        var availableVersionId = GetVersionId(availableVersion);
-
-        if (existingVersionId == availableVersionId)
-        {
-            return 0;
-        }
-
-        return existingVersionId < availableVersionId ? -1 : 1;
-    }
-
-    // Removes all non-numeric characters from the version and reads the rest as an integer.
-    // For example, 2.5.17.110 becomes 2517110.
-    private static int GetVersionId(string version)
-    {
-        var numericversion = Regex.Replace(version, @"[^0-9]", "");
-        // Throws on versions with no digits, or on more digits than an int holds.
-        return int.Parse(numericversion);
+        // Compared part by part, so 2.5.17.110 is older than 2.6.0.5. Throws on text that is not
+        // a version.
+        var existing = new Version(existingVersion);
+        var available = new Version(availableVersion);
+        return Math.Sign(existing.CompareTo(available));
     }
 }

@@ -23,9 +23,9 @@ namespace ObleZo.Utilities.VersionHelper
         {
             switch (systemInfo.Platform)
             {
-                case PLATFORM.Mac:
+                case PLATFORM.MAC:
                     return new Mac();
-                case PLATFORM.Win:
+                case PLATFORM.WIN:
                     return new Win(buildInfo);
                 default:
                     throw new PlatformNotSupportedException();

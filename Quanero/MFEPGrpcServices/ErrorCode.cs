@@ -1,0 +1,9 @@
+namespace MFEPGrpcServices;
+
+/// <summary>
+/// error_code values of the elevation provider's answers.
+/// </summary>
+public static class ErrorCode
+{
+    public const int N0Error = 0;
+}
