@@ -9,7 +9,6 @@ using ObleZo.ElevationProvider.GrpcServices.Dependencies;
 using Quanero.Grpc.Actor;
 using Quanero.GrpcServer.Interface;
 using Quanero.Sharable.ApplicationComponentProvider;
-using Quanero.Sharable.Common.Abstract;
 using Quanero.Sharable.Common.Interface;
 using Quanero.Sharable.WrapperInterfaces;
 using GrpcServerMessage = Quanero.Grpc.Actor.Messages.StartServer;

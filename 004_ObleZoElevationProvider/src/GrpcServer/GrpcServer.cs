@@ -89,7 +89,7 @@ public class GrpcServer : IGrpcServer, IAsyncCallback
                 endPointsRouteBuilder.MapGrpcService<PingPongService>();
                 endPointsRouteBuilder.MapGrpcService<PluginService>();
                 endPointsRouteBuilder.MapGrpcService<AuthenticationService>();
-                endPointsRouteBuilder.MapGrpcService<PingPongService>();
+                endPointsRouteBuilder.MapGrpcService<CleanupService>();
                 endPointsRouteBuilder.MapGrpcService<FireAndForgetService>();
             });
         }).UseKestrel().UseUrls([""]);

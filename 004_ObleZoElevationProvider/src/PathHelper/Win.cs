@@ -5,7 +5,7 @@ using System.IO;
 using ObleZo.ElevationProvider.Abstracts;
 using Quanero.Sharable.Common.Interface;
 
-public class Win : IElevationProviderPathHelper
+public class Win : IElevationProviderPathHelper, Quanero.Sharable.Common.Interface.IPathHelper
 {
     private readonly IBuildInfo _buildInfo;
     public string ConfigPath { get; } 

@@ -44,7 +44,7 @@ public class CleanupActionActor : ReceiveActor
     {
         Plugin? plugin = this.pluginManager.GetAllPlugins().FirstOrDefault(plugin =>
         {
-            return plugin.HostId == PluginHostId.ILLUSTRATOR.ToString();
+            return plugin.HostId == PluginHostId.ILST.ToString();
         });
 
         if (plugin != null)
