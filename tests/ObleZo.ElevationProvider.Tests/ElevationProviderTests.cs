@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using GrpcServices;
 using MFEPGrpcServices;
 using Microsoft.Extensions.DependencyInjection;
@@ -12,9 +13,20 @@ namespace ObleZo.ElevationProvider.Tests;
 public class ElevationProviderTests
 {
     [Fact]
-    public async Task E1_Start_ServesOnASocketOpenToAllAndReplacesAStaleSocketFile()
+    public async Task E1_Start_EndsTheElevationClient_ServesOnASocketOpenToAll_ReplacingAStaleSocketFile()
     {
-        await using var run = await ServiceRun.Start(r => File.WriteAllText(r.Socket, "stale"));
+        Process client = null;
+        await using var run = await ServiceRun.Start(r =>
+        {
+            File.WriteAllText(r.Socket, "stale");
+            var fakeClient = Path.Join(r.Folder, "ObleZoElevationClient");
+            File.Copy("/usr/bin/sleep", fakeClient);
+            client = Process.Start(fakeClient, "60");
+        });
+
+        var ended = client.WaitForExit(ServiceRun.Wait);
+        if (!ended) client.Kill();
+        Assert.True(ended, "the elevation client still runs");
 
         var mode = File.GetUnixFileMode(run.Socket);
         Assert.True(mode.HasFlag(UnixFileMode.OtherRead | UnixFileMode.OtherWrite), mode.ToString());

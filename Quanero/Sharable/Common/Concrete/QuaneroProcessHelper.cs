@@ -41,7 +41,14 @@ public class QuaneroProcessHelper(PLATFORM platform) : IQuaneroProcessHelper
             return;
         }
 
-        var userOption = user == null ? string.Empty : $"-u {ShellQuote(user)} ";
+        if (user == null)
+        {
+            // pkill -x compares the kernel's process name, which Linux cuts to 15 characters.
+            foreach (var process in GetProcessesByName(name)) process.Kill();
+            return;
+        }
+
+        var userOption = $"-u {ShellQuote(user)} ";
         ExecCommand($"pkill -x {userOption}{ShellQuote(name)}");
     }
 
