@@ -74,7 +74,7 @@ namespace ObleZo.Updater
             singleInstanceManager = actorSystem.ActorOf(singleInstanceSuperProps,
                 "SingletonManagerActor");
 
-            Props criticalLauncherSupProps = DependencyResolver.For(actorSystem).Props<CriticalUpdaterInstaller.Supervisor>();
+            Props criticalLauncherSupProps = DependencyResolver.For(actorSystem).Props<Actors.CriticalUpdaterInstaller.Supervisor>();
             criticalUpdateManagerActorRef = actorSystem.ActorOf(criticalLauncherSupProps, "criticalUpdateSupervisorActor");
         }
 
@@ -93,7 +93,7 @@ namespace ObleZo.Updater
         {
             // The instance check is scoped to the whole machine. The updater mode is passed as a
             // byte, so mode values must fit in 0 to 255.
-            var requestMessage = new RequestInstanceCheck(InstanceScope.Machine, (byte)updaterContextProvider.Mode);
+            var requestMessage = new RequestInstanceCheck(InstanceScope.SYSTEM, (byte)updaterContextProvider.Mode);
 
             var singleInstanceCheckResponse = await singleInstanceManager.Ask<ResponseInstanceCheck>(requestMessage, WAIT_TIME_FOR_SINGLE_INSTANCE_CHECK);
             if(singleInstanceCheckResponse.IsRunning)

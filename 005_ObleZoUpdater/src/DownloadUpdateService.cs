@@ -89,7 +89,7 @@ namespace ObleZo.Updater
         {
             // Scope is the machine, and the updater mode is narrowed to a byte, so a mode above
             // 255 wraps.
-            var requestMessage = new RequestInstanceCheck(InstanceScope.Machine, (byte)updaterContextProvider.Mode);
+            var requestMessage = new RequestInstanceCheck(InstanceScope.SYSTEM, (byte)updaterContextProvider.Mode);
 
             var singleInstanceCheckResponse = await singleInstanceManager.Ask<ResponseInstanceCheck>(requestMessage, WAIT_TIME_FOR_SINGLE_INSTANCE_CHECK);
             if (singleInstanceCheckResponse.IsRunning)

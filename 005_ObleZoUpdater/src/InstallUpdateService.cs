@@ -90,7 +90,7 @@ namespace ObleZo.Updater
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
             // The updater mode is sent as a byte along with machine scope. Values above 255 wrap.
-            var requestMessage = new RequestInstanceCheck(InstanceScope.Machine, (byte)updaterContextProvider.Mode);
+            var requestMessage = new RequestInstanceCheck(InstanceScope.SYSTEM, (byte)updaterContextProvider.Mode);
 
             var singleInstanceCheckResponse = await singleInstanceManager.Ask<ResponseInstanceCheck>(requestMessage, WAIT_TIME_FOR_SINGLE_INSTANCE_CHECK);
             if (singleInstanceCheckResponse.IsRunning)

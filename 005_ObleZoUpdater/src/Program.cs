@@ -253,10 +253,10 @@ public class Program
                 // other than Mac or Windows fails while the services are being configured.
                 switch (systemInfo.Platform)
                 {
-                    case PLATFORM.Mac:
+                    case PLATFORM.MAC:
                         InitializeHelper.AddHostedServiceForMac(services, updaterContextProvider.Mode);
                         break;
-                    case PLATFORM.Windows:
+                    case PLATFORM.WIN:
                         InitializeHelper.AddHostedServiceForWin(services, updaterContextProvider.Mode);
                         break;
                     default:

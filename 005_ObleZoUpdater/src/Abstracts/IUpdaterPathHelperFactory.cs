@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Configuration;
 using Quanero.Sharable.Common.Interface;
-using Quanero.Sharable.FileManager;
 
 namespace ObleZo.Updater.Abstracts
 {

@@ -149,7 +149,7 @@ namespace ObleZo.Updater.Concrete
         {
             
             // For Mac platforms, use architecture-specific URLs
-            if (_systemInfo.Platform == PLATFORM.MAC_OS_X64)
+            if (_systemInfo.Platform == PLATFORM.MAC)
             {
                 // Matches by substring of the enum name, so any architecture value whose name
                 // contains "ARM64" selects the ARM64 URL; everything else falls back to X64.

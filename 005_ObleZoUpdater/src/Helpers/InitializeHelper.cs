@@ -1,6 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using ObleZo.Updater.Enums;
-using ObleZo.Updater.Mac.Services;
 using Quanero.Sharable.Common.Concrete;
 using Quanero.Sharable.Common.Interface;
 using System.Net;

@@ -44,8 +44,8 @@ public class Factory : IUpdaterPathHelperFactory
     {
         return systemInfo.Platform switch
         {
-            PLATFORM.Windows => new Win(buildInfo, applicationContext, settingsManager) as T,
-            PLATFORM.Mac => new Mac(buildInfo, applicationContext, settingsManager) as T,
+            PLATFORM.WIN => new Win(buildInfo, applicationContext, settingsManager) as T,
+            PLATFORM.MAC => new Mac(buildInfo, applicationContext, settingsManager) as T,
             _ => throw new PlatformNotSupportedException()
         };
     }

@@ -56,7 +56,7 @@ namespace ObleZo.Updater.Actors.CriticalUpdaterInstaller
 
             this.trayClient = sp.GetRequiredService<ITrayClient>();
 
-            Receive<Start>(InitiateDownload);
+            ReceiveAsync<Start>(InitiateDownload);
             ReceiveAsync<ResponseAssetDownload>(HandleDownloadResponseMsg);
         }
         #endregion
@@ -64,10 +64,9 @@ namespace ObleZo.Updater.Actors.CriticalUpdaterInstaller
         #region Private Method(s)
 
         /// <summary>
-        /// Being async void, exceptions after the first await are not seen by the actor system; the
-        /// catch here reports them instead.
+        /// Failures are reported to the tray here, and the parent is asked to end the application.
         /// </summary>
-        private async void InitiateDownload(Start _)
+        private async Task InitiateDownload(Start _)
         {
             try
             {
@@ -95,12 +94,14 @@ namespace ObleZo.Updater.Actors.CriticalUpdaterInstaller
 
                 log.Error("InitiateDownload :: Failed to retrieve the server version details.");
                 await NotifyDownloadError("Failed to retrieve the server version details.",true);
+                parentActor.Tell(new TerminateApplicationMsg(), Self);
             }
             catch (Exception ex)
             {
 
                 log.Error(ex, "InitiateDownload :: An error occurred while initiating the download.");
                 await NotifyDownloadError("An error occurred while initiating the download.", true);
+                parentActor.Tell(new TerminateApplicationMsg(), Self);
             }
             finally
             {

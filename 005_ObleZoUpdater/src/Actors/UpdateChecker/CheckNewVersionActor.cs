@@ -10,7 +10,6 @@ using Quanero.IpcClient.Interface;
 using Quanero.Sharable.Common.Enums;
 using System.IO.Abstractions;
 using Quanero.Sharable.Common.Interface;
-using Quanero.Sharable.Ipc;
 
 namespace ObleZo.Updater.Actors.UpdateChecker;
 
@@ -109,7 +108,7 @@ public class CheckNewVersionActor : ReceiveActor, IWithUnboundedStash
         if (result < 0)
         {
             log.Info($"CheckNewVersionActor :: New version {version} is available");
-            if (_systemInfo.Platform == PLATFORM.OSX)
+            if (_systemInfo.Platform == PLATFORM.MAC)
             {
                 await HandleNewVersionAvailableForMac(appDetail);
             }

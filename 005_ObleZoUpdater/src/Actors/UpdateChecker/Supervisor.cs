@@ -90,7 +90,7 @@ namespace ObleZo.Updater.Actors.UpdateChecker
 
             // Check if another instance of the updater is already running
             var requestMessage = new ObleZo.Actor.Core.Messages.SingleInstanceManager.RequestInstanceCheck(
-                Utilities.Enums.InstanceScope.InstanceScope,
+                Utilities.Enums.InstanceScope.SYSTEM,
                 (byte)updaterContextProvider.Mode);
 
             // If no reply arrives within five seconds, Ask throws and the message fails, so the

@@ -10,7 +10,6 @@ using ObleZo.Utilities.Abstract;
 using Quanero.IpcClient;
 using Quanero.IpcClient.Interface;
 using Quanero.Sharable.Common.Interface;
-using Quanero.Sharable.Ipc;
 using TrayGrpcServices;
 
 namespace ObleZo.Updater.Actors.UpdateInstalller;

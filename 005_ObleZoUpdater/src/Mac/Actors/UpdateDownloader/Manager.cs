@@ -8,6 +8,7 @@ using ObleZo.Utilities.Model;
 using Quanero.Download.Actor;
 using Quanero.Download.Actor.Messages.Request;
 using Quanero.Download.Actor.Messages.Response;
+using Quanero.Download.Enums;
 using Quanero.IpcClient.Interface;
 using Quanero.RestClient.Actor;
 using System.IO.Abstractions;
@@ -78,7 +79,7 @@ public class Manager : ReceiveActor, IWithUnboundedStash
     {
         Stash.Stash();
 
-        if (message.Status != ResponseAssetDownload.ResultStatus.Success)
+        if (message.Status != DownloadStatus.Success)
         {
             log.Error("Manager :: HandleDownloadResponseMsg :: Failed to download from server");
         }
