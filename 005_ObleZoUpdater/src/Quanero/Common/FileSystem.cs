@@ -9,8 +9,6 @@ namespace Quanero.Sharable.Common.FileSystem
         Stream CreateFile(string path);
 
         Stream OpenRead(string path);
-
-        void DeleteFile(string path);
     }
 
     public class FileSystemHelper(IFileSystem fileSystem) : IFileSystemHelper
@@ -22,8 +20,6 @@ namespace Quanero.Sharable.Common.FileSystem
         }
 
         public Stream OpenRead(string path) => fileSystem.File.OpenRead(path);
-
-        public void DeleteFile(string path) => fileSystem.File.Delete(path);
     }
 
     public interface IStreamWrapper

@@ -66,14 +66,14 @@ namespace Quanero.Download.Actor
 {
     /// <summary>
     /// Downloads an asset through the REST client actor and answers the sender whether the file
-    /// arrived with the expected checksum; a file whose checksum differs is removed.
+    /// arrived with the expected checksum.
     /// </summary>
     public class DownloadSupervisor : ReceiveActor
     {
         private static readonly TimeSpan ResponseTimeout = TimeSpan.FromMinutes(2);
         private readonly ILoggingAdapter log = Context.GetLogger();
 
-        public DownloadSupervisor(IActorRef restClient, IAssetDownload assetDownload, IFileSystemHelper fileSystemHelper)
+        public DownloadSupervisor(IActorRef restClient, IAssetDownload assetDownload)
         {
             ReceiveAsync<RequestAssetDownload>(async request =>
             {
@@ -85,14 +85,9 @@ namespace Quanero.Download.Actor
                     using var response = rest.Response.EnsureSuccessStatusCode();
                     var checksum = await assetDownload.SaveAsync(response, request.DestinationFile);
                     if (string.Equals(checksum, request.Checksum, StringComparison.OrdinalIgnoreCase))
-                    {
                         status = DownloadStatus.Success;
-                    }
                     else
-                    {
                         log.Error("DownloadSupervisor :: checksum {0} of {1} is not the expected {2}", checksum, request.DestinationFile, request.Checksum);
-                        fileSystemHelper.DeleteFile(request.DestinationFile);
-                    }
                 }
                 catch (Exception ex)
                 {
