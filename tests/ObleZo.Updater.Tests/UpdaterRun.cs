@@ -161,7 +161,8 @@ public sealed class UpdaterRun : IDisposable
     {
         if (value == null)
         {
-            File.Delete(SystemPreferences);
+            if (File.Exists(SystemPreferences))
+                File.Delete(SystemPreferences);
             return;
         }
         Directory.CreateDirectory(Path.GetDirectoryName(SystemPreferences)!);
@@ -188,7 +189,7 @@ public sealed class UpdaterRun : IDisposable
                 File.WriteAllBytes(path, content);
             else if (created != null && Directory.Exists(created))
                 Directory.Delete(created, true);
-            else
+            else if (File.Exists(path))
                 File.Delete(path);
         }
         Directory.Delete(Folder, true);
