@@ -107,6 +107,21 @@ public class LibraryTests : IDisposable
     }
 
     [Fact]
+    public void CertificateIsValidOnlyWhenThePackageNamesTheSigner()
+    {
+        env.Write("signed/Signer", "Developer ID Installer: vallania GmbH");
+        env.Write("signed/Payload/a.txt", "a");
+        env.Write("unsigned/Payload/a.txt", "a");
+        var helper = new QuaneroProcessHelperFactory(new SystemInfo()).Create();
+        var validator = new CertificateValidator(helper);
+        helper.ExecCommand($"cd '{env.Folder}/signed' && tar -cf '{env.Folder}/signed.pkg' Signer Payload");
+        helper.ExecCommand($"cd '{env.Folder}/unsigned' && tar -cf '{env.Folder}/unsigned.pkg' Payload");
+
+        Assert.True(validator.ValidateCertificate(Path.Join(env.Folder, "signed.pkg")));
+        Assert.False(validator.ValidateCertificate(Path.Join(env.Folder, "unsigned.pkg")));
+    }
+
+    [Fact]
     public void AccessTokensAreValidOnlyForTheManagerThatMadeThem()
     {
         var manager = new AccessTokenManager();
