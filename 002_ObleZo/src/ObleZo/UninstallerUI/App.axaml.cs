@@ -4,6 +4,11 @@ using Avalonia.Markup.Xaml;
 using Serilog;
 using Serilog.Events;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using ObleZo.UninstallerUI.GARRALORUtilities.AnalyticsHelper;
+using Quanero.AnalyticsHttpClient;
+using Quanero.Sharable.Common.DataModal.Analytics.Adobe;
 using ObleZo.UninstallerUI.GARRALORUtilities.Configuration;
 using ObleZo.UninstallerUI.GARRALORUtilities.LocalizationHelper;
 using ObleZo.UninstallerUI.Enums;
@@ -17,6 +22,12 @@ namespace ObleZo.UninstallerUI
 {
     public class App : Application
     {
+        /// <summary>
+        /// The services the view models resolve (FeedbackViewModel), built at framework
+        /// initialization.
+        /// </summary>
+        public static IServiceProvider Services { get; private set; }
+
         /// <summary>
         /// Matches names case-insensitively and returns defaultValue for null or unrecognized text
         /// instead of throwing.
@@ -72,6 +83,7 @@ namespace ObleZo.UninstallerUI
             ConfigurationHelper configHelper = new ConfigurationHelper(buildInfo, pathHelper, systemInfo);
             IConfiguration config = configHelper.GetConfig();
             IAppConfigManager configManager = new AppConfigManager(config);
+            Services = BuildServices(config, configManager, buildInfo, systemInfo);
 
             // resolves locale from config
             SUPPORTED_LOCALE locale = GetLocale(configManager, originalCulture);
@@ -81,7 +93,7 @@ namespace ObleZo.UninstallerUI
             // Set font family based on locale
             string fontFamilyName = FontFamilyHelper.GetFontFamily(locale);
             // Any font name other than TazuganeMT maps to HelveticaNowMT.
-            object? selectedFont = Resources[fontFamilyName == "TazuganeMT" ? "TazuganeMT" : "HelveticaNowMT"];
+            this.TryGetResource(fontFamilyName == "TazuganeMT" ? "TazuganeMT" : "HelveticaNowMT", null, out object? selectedFont);
             Resources["CurrentFontFamily"] = selectedFont;
 
             if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
@@ -90,6 +102,25 @@ namespace ObleZo.UninstallerUI
             }
 
             base.OnFrameworkInitializationCompleted();
+        }
+
+        /// <summary>
+        /// The two analytics clients post to the endpoint URLs of the configuration
+        /// (Analytics:Heap:Url, Analytics:Adobe:Url).
+        /// </summary>
+        private static IServiceProvider BuildServices(IConfiguration config, IAppConfigManager configManager,
+                                                      IBuildInfo buildInfo, ISystemInfo systemInfo)
+        {
+            var services = new ServiceCollection();
+            services.AddLogging(logging => logging.AddSerilog());
+            services.AddSingleton(configManager);
+            services.AddSingleton(buildInfo);
+            services.AddSingleton(systemInfo);
+            services.AddSingleton<IAdobeAnalyticsHelper, AdobeAnalyticsHelper>();
+            services.AddHttpClient("HEAP_ANALYTIC_CLIENT", client => client.BaseAddress = new Uri(config["Analytics:Heap:Url"]));
+            services.AddHttpClient("ADOBE_ANALYTIC_CLIENT", client => client.BaseAddress = new Uri(config["Analytics:Adobe:Url"]));
+            services.AddSingleton<IAnalyticsClient, AnalyticsClient>();
+            return services.BuildServiceProvider();
         }
 
         private static void InitializeLogging(IPathHelper pathHelper)

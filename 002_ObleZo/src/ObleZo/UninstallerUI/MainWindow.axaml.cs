@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Serilog;
-using ObleZo.UninstallerUI.Logger;
 using ObleZo.UninstallerUI.GARRALORUtilities.GARRALORContextProvider;
 using ObleZo.UninstallerUI.Platforms;
 using ObleZo.UninstallerUI.Enums;

@@ -3,9 +3,9 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using Quanero.AnalyticsHttpClient.Interface;
+using ObleZo.UninstallerUI.GARRALORUtilities.AnalyticsHelper;
 using Quanero.Sharable.Common.DataModal.Configurations.Analytics;
-using Uninstaller.GARRALORUtilities.Configuration;
+using ObleZo.UninstallerUI.GARRALORUtilities.Configuration;
 
 namespace Quanero.AnalyticsHttpClient
 {

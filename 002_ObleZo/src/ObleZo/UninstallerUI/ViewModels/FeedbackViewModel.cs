@@ -1,5 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
-using Quanero.AnalyticsHttpClient.Interface;
+using ObleZo.UninstallerUI.GARRALORUtilities.AnalyticsHelper;
 using Quanero.Sharable.Common.DataModal.Analytics;
 using Quanero.Sharable.Common.DataModal.Analytics.Adobe;
 using Quanero.Sharable.Common.DataModal.Analytics.Adobe.Payload;
@@ -12,10 +12,10 @@ using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Uninstaller.Model;
-using Uninstaller.GARRALORUtilities.Configuration;
+using ObleZo.UninstallerUI.Model;
+using ObleZo.UninstallerUI.GARRALORUtilities.Configuration;
 
-namespace Uninstaller.ViewModels
+namespace ObleZo.UninstallerUI.ViewModels
 {
     public class FeedbackViewModel : INotifyPropertyChanged
     {
@@ -59,14 +59,14 @@ namespace Uninstaller.ViewModels
 
         public FeedbackViewModel()
         {
-            // Services resolve through the current main page's handler, so MainPage must be set
-            // and its handler attached before this runs. GetService returns null for any
+            // Services resolve through the App's service provider, so the App must have finished
+            // its framework initialization before this runs. GetService returns null for any
             // unregistered service.
-            analyticsClient = App.Current.MainPage.Handler.MauiContext.Services.GetService<IAnalyticsClient>();
-            appConfigManager = App.Current.MainPage.Handler.MauiContext.Services.GetService<IAppConfigManager>();
-            buildInfo = App.Current.MainPage.Handler.MauiContext.Services.GetService<IBuildInfo>();
-            systemInfo = App.Current.MainPage.Handler.MauiContext.Services.GetService<ISystemInfo>();
-            adobeAnalyticsHelper = App.Current.MainPage.Handler.MauiContext.Services.GetService<IAdobeAnalyticsHelper>();
+            analyticsClient = App.Services.GetService<IAnalyticsClient>();
+            appConfigManager = App.Services.GetService<IAppConfigManager>();
+            buildInfo = App.Services.GetService<IBuildInfo>();
+            systemInfo = App.Services.GetService<ISystemInfo>();
+            adobeAnalyticsHelper = App.Services.GetService<IAdobeAnalyticsHelper>();
             ShowOtherSuggestionText = false;
 
             // Options appear in the enumeration order of Resources, not in the order of

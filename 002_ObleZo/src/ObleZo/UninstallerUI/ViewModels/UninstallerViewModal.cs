@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-namespace Uninstaller.ViewModels.Uninstaller
+namespace ObleZo.UninstallerUI.ViewModels
 {
     public class UninstallerViewModal : INotifyPropertyChanged
     {
@@ -9,6 +9,7 @@ namespace Uninstaller.ViewModels.Uninstaller
         private bool _isUninstallStarted;
         private bool _isUninstalling;
         private bool _isUninstallFailed;
+        private double _progressValue;
 
         public bool IsUninstallStarted
         {
@@ -50,6 +51,19 @@ namespace Uninstaller.ViewModels.Uninstaller
                 }
             }
         }
+        public double ProgressValue
+        {
+            get { return _progressValue; }
+            set
+            {
+                if (_progressValue != value)
+                {
+                    _progressValue = value;
+                    OnPropertyChanged(nameof(ProgressValue));
+                }
+            }
+        }
+
         /// <summary>
         /// This value is derived, so each setter it reads raises PropertyChanged for it too. Any
         /// new input to it must also notify.

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-namespace Uninstaller.ViewModels.Updater
+namespace ObleZo.UninstallerUI.ViewModels
 {
     public class UpdateViewModel : INotifyPropertyChanged
     {
@@ -23,11 +23,25 @@ namespace Uninstaller.ViewModels.Updater
             }
         }
 
+        private double progressValue;
+        public double ProgressValue
+        {
+            get => progressValue;
+            set
+            {
+                if (progressValue != value)
+                {
+                    progressValue = value;
+                    OnPropertyChanged(nameof(ProgressValue));
+                }
+            }
+        }
+
         public UpdateViewModel()
         {
             // The English sentence is the lookup key. The text shown is whatever the localization
             // returns for it.
-            UpdateStatusText = GARRALORUtilities.LocalizationHelper.Localization.GetValueByKey("Updating Vallania Fonts.");
+            UpdateStatusText = GARRALORUtilities.LocalizationHelper.Localization.GetValueByKey(UpdaterConstants.UpdatingStateText);
         }
 
         public void OnPropertyChanged([CallerMemberName] string name = "")

@@ -1,6 +1,9 @@
 using Avalonia.Controls;
 using Avalonia.Threading;
 using ObleZo.UninstallerUI.GARRALORUtilities;
+using Quanero.Sharable;
+using Quanero.Sharable.Common.Concrete;
+using Quanero.Sharable.Common.Enums;
 using Serilog;
 using System;
 using System.Diagnostics;
@@ -28,8 +31,11 @@ public partial class LaunchView : UserControl
             // InstallLocation must lack a trailing separator, e.g. "C:\App" gives
             // "C:\App\Application\ObleZo.exe".
             var tempServiceAppPath = installationDir + @"\Application\ObleZo.exe";
-            // Keeps Process.Start off the UI thread.
-            await Task.Run(() => run(tempServiceAppPath));
+            // Keeps Process.Start off the UI thread. On Mac the main app's bundle is opened.
+            if (new SystemInfo().Platform == PLATFORM.MAC)
+                await Task.Run(() => new QuaneroProcessHelperFactory(new SystemInfo()).Create().RunProcess("open", new List<string> { UpdaterConstants.VallaniaMainAppPathMac }));
+            else
+                await Task.Run(() => run(tempServiceAppPath));
             Log.Information("LaunchView: Windows app launched successfully");
 
             // Window.Close must run on the UI thread.

@@ -5,6 +5,7 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using ObleZo.UninstallerUI.ViewModels;
+using ObleZo.UninstallerUI.Platforms.Mac;
 using ObleZo.UninstallerUI.Platforms.Windows;
 using Serilog;
 using System;
@@ -12,6 +13,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Quanero.Sharable.Common.Concrete;
+using Quanero.Sharable.Common.Enums;
 using Quanero.Sharable.Common.Interface;
 using System.IO;
 
@@ -72,6 +74,11 @@ public partial class UninstallConfirmationView : UserControl
             await IncreaseProgress(0.7);
             await Task.Run(() =>
             {
+                if (new Quanero.Sharable.SystemInfo().Platform == PLATFORM.MAC)
+                {
+                    new MacUninstaller(processHelper).UninstallApp();
+                    return;
+                }
                 IWinUninstaller winUninstal = new WinUninstaller();
                 winUninstal.UninstallApp();
             });
@@ -105,7 +112,9 @@ public partial class UninstallConfirmationView : UserControl
     {
         Log.Information("StartShowingUi started");
         string installationDir = appInfoFetcher.InstallLocation;
-        hlsAppPath = installationDir + "\\.Components\\Services\\CoreServices\\ObleZoService.exe";
+        hlsAppPath = new Quanero.Sharable.SystemInfo().Platform == PLATFORM.MAC
+            ? MacAppHandler.UninstallerHelperExecPath
+            : installationDir + "\\.Components\\Services\\CoreServices\\ObleZoService.exe";
         await IncreaseProgress(0.2);
     }
 

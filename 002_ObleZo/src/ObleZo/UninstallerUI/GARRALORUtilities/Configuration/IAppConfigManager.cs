@@ -1,7 +1,4 @@
 using System.Net.Http;
-using Quanero.Sharable.Common.Utilities.Configuration;
-using Quanero.Sharable.Common.Utilities.FileIO;
-using Quanero.Sharable.Common.Utilities.PlatformProvider;
 using Serilog;
 using Quanero.Sharable.Common.DataModal.Configurations.Analytics;
 using ObleZo.UninstallerUI.GARRALORUtilities.Configuration;

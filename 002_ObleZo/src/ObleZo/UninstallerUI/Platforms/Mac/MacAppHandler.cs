@@ -4,13 +4,14 @@ using Serilog;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using ObleZo.UninstallerUI.Enums;
 
 namespace ObleZo.UninstallerUI.Platforms.Mac
 {
-    public class MacAppHandler
+    public class MacAppHandler : IPlatformHandler
     {
         private const string UninstallerHelperExecName = "ObleZoService";
-        private const string UninstallerHelperExecPath = "/Applications/ObleZo/.Components/Services/CoreServices/ObleZoService";
+        public const string UninstallerHelperExecPath = "/Applications/ObleZo/.Components/Services/CoreServices/ObleZoService";
         private const string TempPath = "/tmp";
         private const string UpdaterMode = "--updater";
         private const string UninstallerMode = "--uninstaller";
@@ -85,6 +86,11 @@ namespace ObleZo.UninstallerUI.Platforms.Mac
                 Log.Error(e, "Error during start operation");
                 throw;
             }
+        }
+
+        public void ProcessApplicationMode(ApplicationMode mode, string[] args)
+        {
+            RunUpdater(args);
         }
 
         public void RunUpdater(string[] args)

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Quanero.Sharable.Common.Interface;
+using ObleZo.UninstallerUI.Enums;
 using Serilog;
 
 namespace ObleZo.UninstallerUI.Platforms.Windows;
@@ -12,7 +13,7 @@ namespace ObleZo.UninstallerUI.Platforms.Windows;
 /// Runs the updater flow: registers a restart with "--launch", waits, then installs the package
 /// from the given URL.
 /// </summary>
-public class WindowsAppHandler
+public class WindowsAppHandler : IPlatformHandler
 {
     public async Task CheckForAppInstallerUpdatesAndLaunchAsync(string url)
     {
@@ -48,6 +49,11 @@ public class WindowsAppHandler
             // discarded, so nothing else observes this exception.
             throw;
         }
+    }
+
+    public void ProcessApplicationMode(ApplicationMode mode, string[] args)
+    {
+        ProcessCommandLineArgs(args);
     }
 
     public void ProcessCommandLineArgs(string[] args)
