@@ -43,7 +43,10 @@ public class ManagerJobTests
                 RedirectStandardOutput = true
             });
             var output = second.StandardOutput.ReadToEndAsync();
-            Assert.True(second.WaitForExit(30_000));
+            var ended = second.WaitForExit(30_000);
+            if (!ended)
+                second.Kill(true);
+            Assert.True(ended);
             Assert.Equal(0, second.ExitCode);
             Assert.Contains("Another instance is already running", output.Result);
             Assert.True(NewInstanceManager().CheckIfOtherInstanceRunning(InstanceScope.USER));
