@@ -8,8 +8,7 @@ namespace PListNet
 {
     public enum PListFormat
     {
-        Xml,
-        Binary
+        Xml
     }
 
     public static class PList
@@ -31,11 +30,7 @@ namespace PListNet
 
         public static void Save(PNode rootNode, Stream stream, PListFormat format)
         {
-            var root = rootNode.ToNSObject();
-            if (format == PListFormat.Binary)
-                BinaryPropertyListWriter.Write(stream, root);
-            else
-                PropertyListParser.SaveAsXml(root, stream);
+            PropertyListParser.SaveAsXml(rootNode.ToNSObject(), stream);
         }
     }
 }

@@ -19,6 +19,6 @@ public class GrpcConnectionOptions(string endPointName) : IGrpcConnectionOptions
         ? endPointName
         : Path.Join(SocketFolder, endPointName);
 
-    public static string SocketFolder =>
+    private static string SocketFolder =>
         Environment.GetEnvironmentVariable("QUANERO_SOCKET_DIR") is { Length: > 0 } folder ? folder : "/tmp";
 }
