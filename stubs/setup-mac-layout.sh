@@ -5,6 +5,11 @@
 #   /Applications/ObleZo/Application/ObleZo.app/Contents/Info.plist   (CFBundleShortVersionString)
 #   /Applications/ObleZo/Application/ObleZo.app/Contents/MacOS/ObleZo  (main app stand-in)
 #   /Applications/ObleZo/.Components/Services/CoreServices/ObleZoService (core service stand-in)
+#   /Applications/ObleZo/.Components/Services/HealthListener/ObleZoHealthListener (the main app
+#     stand-in, which records the name it was started under)
+#   /Library/LaunchAgents/com.vallania.monitorService.plist (the monitor service's launch agent,
+#     label com.vallania.ms; the launchctl stand-in only keeps its state, so no program is laid out)
+#   /Library/Preferences (every Mac has it and /Library/LaunchAgents)
 #   /Applications/ObleZo/.Components/Manager/ObleZo Manager.app/Contents/MacOS/  (the built
 #     "ObleZo Manager", executable "ObleZo Manager")
 # Usage: source stubs/setup-mac-layout.sh [VERSION]   (default 1.0.0; sourcing keeps the PATH)
@@ -33,6 +38,26 @@ PLIST
 
 mkdir -p "$root/.Components/Services/CoreServices"
 cp "$stubs/bin/ObleZoService" "$root/.Components/Services/CoreServices/ObleZoService"
+mkdir -p "$root/.Components/Services/HealthListener"
+cp "$stubs/bin/ObleZo" "$root/.Components/Services/HealthListener/ObleZoHealthListener"
+
+mkdir -p /Library/Preferences /Library/LaunchAgents
+cat > /Library/LaunchAgents/com.vallania.monitorService.plist <<PLIST
+<?xml version="1.0" encoding="UTF-8"?>
+<!DOCTYPE plist PUBLIC "-//Apple//DTD PLIST 1.0//EN" "http://www.apple.com/DTDs/PropertyList-1.0.dtd">
+<plist version="1.0">
+<dict>
+	<key>Label</key>
+	<string>com.vallania.ms</string>
+	<key>ProgramArguments</key>
+	<array>
+		<string>$root/.Components/Services/MonitorService/ObleZoMonitorService</string>
+	</array>
+	<key>RunAtLoad</key>
+	<true/>
+</dict>
+</plist>
+PLIST
 
 manager="$root/.Components/Manager/ObleZo Manager.app/Contents/MacOS"
 if [[ -x "$manager_build/ObleZo Manager" ]]; then
