@@ -53,8 +53,6 @@ cat > /Library/LaunchAgents/com.vallania.monitorService.plist <<PLIST
 	<array>
 		<string>$root/.Components/Services/MonitorService/ObleZoMonitorService</string>
 	</array>
-	<key>RunAtLoad</key>
-	<true/>
 </dict>
 </plist>
 PLIST
