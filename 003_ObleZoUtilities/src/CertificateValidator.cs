@@ -11,13 +11,15 @@ public class CertificateValidator(IQuaneroProcessHelper processHelper) : ICertif
     {
         // The path is single-quoted so spaces and shell metacharacters reach pkgutil as one
         // argument.
-        var (_, stdOut, _) = processHelper.ExecCommand($"pkgutil --check-signature {ShellQuote(filePath)}");
+        var (exitCode, stdOut, _) = processHelper.ExecCommand($"pkgutil --check-signature {ShellQuote(filePath)}");
 
-        if (string.IsNullOrEmpty(stdOut))
+        if (exitCode != 0 || string.IsNullOrEmpty(stdOut))
             return false;
 
-        // Passes whenever the expected name appears anywhere in the output, in any letter case.
-        return stdOut.Contains(ExpectedCertName, StringComparison.OrdinalIgnoreCase);
+        // Passes when the certificate chain, not the package line that echoes the path, names the
+        // expected signer, in any letter case.
+        var chain = stdOut.IndexOf("Certificate Chain:", StringComparison.Ordinal);
+        return chain >= 0 && stdOut[chain..].Contains(ExpectedCertName, StringComparison.OrdinalIgnoreCase);
     }
 
     /// <summary>

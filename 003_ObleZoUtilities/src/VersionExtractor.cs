@@ -37,7 +37,7 @@ namespace ObleZo.Utilities
         {
             var versionFileName = "Info.plist";
             var versionKey = "CFBundleShortVersionString";
-            var archive = GetArchive(zipPath, ref error);
+            using var archive = GetArchive(zipPath, ref error);
             
             // The error text itself is returned in place of a version, so callers must check error
             // separately.

@@ -119,6 +119,9 @@ public class LibraryTests : IDisposable
 
         Assert.True(validator.ValidateCertificate(Path.Join(env.Folder, "signed.pkg")));
         Assert.False(validator.ValidateCertificate(Path.Join(env.Folder, "unsigned.pkg")));
+        // The signer's name in the package's own file name does not make it signed.
+        File.Copy(Path.Join(env.Folder, "unsigned.pkg"), Path.Join(env.Folder, "vallania.pkg"));
+        Assert.False(validator.ValidateCertificate(Path.Join(env.Folder, "vallania.pkg")));
     }
 
     [Fact]

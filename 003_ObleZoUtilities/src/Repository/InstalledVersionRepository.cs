@@ -36,9 +36,9 @@ namespace ObleZo.Utilities.Repository
             RealmInstalledReport updatedEntity;
             using (var dbInstance = GetInstance())
             {
-                // A fresh unmanaged object is built from the report, not one looked up from this
-                // Realm.
-                updatedEntity = GetBindingToRealmObject(entity);
+                // Only a managed object can be removed, so the stored record is looked up in this
+                // Realm by the report's key.
+                updatedEntity = dbInstance.Find<RealmInstalledReport>(GetBindingToRealmObject(entity).AppName);
                 dbInstance.Write(() =>
                 {
                     dbInstance.Remove(updatedEntity);
