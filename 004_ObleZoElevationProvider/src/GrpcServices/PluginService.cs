@@ -44,6 +44,8 @@ public class PluginService : MFEPGrpcServices.Plugin.PluginBase
         catch (Exception e)
         {
             logger.LogError("Exception thrown while performing action on plugin." + e.ToString());
+            response.ErrorCode = ErrorCodes.UNCATEGORIZED_ERROR_CODE;
+            response.ErrorMessage = e.Message;
         }
         return response;
     }
