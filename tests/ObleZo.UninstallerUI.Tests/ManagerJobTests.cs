@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO.Abstractions;
+using System.Reflection;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
@@ -131,7 +132,8 @@ public class ManagerJobTests
         var adobe = Record("adobe.jsonl").Split('\n').Last(l => l.Contains("Too slow for me"));
         Assert.Contains("\"mtUninstallationFinish\"", adobe);
         Assert.Contains("ObleZoService --uninstaller (exit 0)", File.ReadAllText(StandInLog));
-        // MacUninstaller removed the components.
+        // MacUninstaller removed the main app and the components.
+        Assert.False(Directory.Exists(InstallRoot + "/Application/ObleZo.app"));
         Assert.False(Directory.Exists(InstallRoot + "/.Components"));
         Assert.Contains("ObleZo has been uninstalled successfully.", Find<TextBlock>(window).Select(t => t.Text));
 
@@ -165,6 +167,9 @@ public class ManagerJobTests
 
         await WaitUntil(() => bar.Value > 0, 20);
         Assert.True(window.IsVisible);
+        // Past five minutes the notice shows, and the version is still polled.
+        typeof(UpdaterView).GetField("updateStartTime", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(view, DateTime.Now.AddMinutes(-6));
+        await WaitUntil(() => Find<TextBlock>(window).Any(t => t.Text == "Update Taking Longer Than Expected Please Wait or Exit."), 20);
         LayOutInstall("1.1.0");
         await WaitUntil(() => !window.IsVisible, 20);
     }

@@ -4,9 +4,11 @@ using ObleZo.UninstallerUI.Enums;
 using ObleZo.UninstallerUI.GARRALORUtilities.Configuration;
 using ObleZo.UninstallerUI.GARRALORUtilities.GARRALORContextProvider;
 using ObleZo.UninstallerUI.GARRALORUtilities.LocalizationHelper;
+using ObleZo.UninstallerUI.Platforms.Windows;
 using Quanero.Sharable;
 using Quanero.Sharable.Common.Concrete;
 using Quanero.Sharable.Common.Interface;
+using Serilog;
 using Xunit;
 
 namespace ObleZo.UninstallerUI.Tests;
@@ -25,6 +27,21 @@ public class RuleTests
     public void ModeIsTheFirstKnownSwitchElseUninstaller(ApplicationMode expected, params string[] args)
     {
         Assert.Equal(expected, new GARRALORContextProvider(args).Mode);
+    }
+
+    [Fact]
+    public void WindowsUpdaterKeepsTheWholePackageUrl()
+    {
+        var logFile = Path.Join(Path.GetTempPath(), $"windows-handler-{Environment.ProcessId}.log");
+        var previous = Log.Logger;
+        using (var logger = new LoggerConfiguration().WriteTo.File(logFile).CreateLogger())
+        {
+            Log.Logger = logger;
+            new WindowsAppHandler().ProcessCommandLineArgs(["--updater", "--url=http://localhost/p.appinstaller?a=1&b=2"]);
+            Log.Logger = previous;
+        }
+        Assert.Contains("Updater mode detected with URL: http://localhost/p.appinstaller?a=1&b=2", File.ReadAllText(logFile));
+        File.Delete(logFile);
     }
 
     [AvaloniaTheory]

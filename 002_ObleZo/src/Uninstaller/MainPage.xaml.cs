@@ -84,7 +84,7 @@ namespace Uninstaller
             // Escape double quotes in the command
 
             var shellScript = $"do shell script \"'{path}' 2>&1 --uninstaller\" with administrator privileges with prompt \"Vallania Fonts Uninstaller Wants to Make Change\"";
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo.FileName = "/usr/bin/osascript"; // Use osascript to run the script with admin privileges
             // The inner double quotes become \" so the whole AppleScript reaches osascript as a
             // single -e argument.
@@ -94,6 +94,10 @@ namespace Uninstaller
             process.StartInfo.RedirectStandardError = true;
 
             process.Start();
+            // Both pipes are drained while waiting, so a child that writes much never blocks on
+            // a full pipe.
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             process.WaitForExit();
 
             // Get the exit code of the command

@@ -39,13 +39,12 @@ namespace Uninstaller
 
 		private void CheckUpdateComplete(object state)
 		{
-			// Past five minutes the warning is shown and polling stops, but this tick still checks
-			// the version once more.
+			// Past five minutes the warning is shown, and polling goes on so a late update still
+			// closes the page.
 			bool isTimeElapsed = (DateTime.Now - updateStartTime).TotalMinutes > UpdateWaitTimeInMin;
 			if (isTimeElapsed)
 			{
 				updateViewModel.UpdateStatusText = LocalizationHelper.Localization.GetValueByKey("Update Taking Longer Than Expected Please Wait or Exit.");
-				checkUpdateTimer.Dispose();
 			}
 			Log.Information("CurrentAppVersion: " + versionHelper.GetCurrentAppVersion());
 			var curAppVersion = versionHelper.GetCurrentAppVersion();

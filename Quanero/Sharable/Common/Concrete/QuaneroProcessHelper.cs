@@ -29,7 +29,7 @@ public class QuaneroProcessHelper(PLATFORM platform) : IQuaneroProcessHelper
 
     public void RunProcess(string fileName, IList<string> args)
     {
-        Process.Start(new ProcessStartInfo(fileName, string.Join(" ", args)) { UseShellExecute = false });
+        Process.Start(new ProcessStartInfo(fileName, string.Join(" ", args)) { UseShellExecute = false })?.Dispose();
     }
 
     public void KillProcessWithName(string name, string user = null)

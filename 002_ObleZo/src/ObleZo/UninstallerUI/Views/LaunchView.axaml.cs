@@ -57,7 +57,7 @@ public partial class LaunchView : UserControl
 
     private int run(string tempServiceAppPath)
     {
-        var process = new Process
+        using var process = new Process
         {
             StartInfo =
             {

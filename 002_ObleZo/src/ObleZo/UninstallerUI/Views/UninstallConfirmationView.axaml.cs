@@ -190,7 +190,7 @@ public partial class UninstallConfirmationView : UserControl
         var scriptPath = shellPath.Replace("\\", "\\\\").Replace("\"", "\\\"");
         var script = $"do shell script \"{scriptPath} 2>&1 --uninstaller\" with administrator privileges with prompt \"ObleZo Uninstaller Wants to Make Change\"";
         
-        var proc = new Process();
+        using var proc = new Process();
         proc.StartInfo.FileName = "/usr/bin/osascript";
         proc.StartInfo.ArgumentList.Add("-e");
         proc.StartInfo.ArgumentList.Add(script);
@@ -200,7 +200,10 @@ public partial class UninstallConfirmationView : UserControl
         proc.StartInfo.WorkingDirectory = "/tmp";
         proc.StartInfo.UseShellExecute = false;
         proc.Start();
-        
+        // Both pipes are drained while waiting, so a child that writes much never blocks on a
+        // full pipe.
+        proc.BeginOutputReadLine();
+        proc.BeginErrorReadLine();
         proc.WaitForExit();
         // Also stores the code in the exitcode field shared with StartUninstallation.
         return exitcode = proc.ExitCode;

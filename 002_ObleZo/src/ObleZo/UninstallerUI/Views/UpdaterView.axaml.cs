@@ -48,7 +48,7 @@ public partial class UpdaterView : UserControl
     {
         var timeElapsed = DateTime.Now - updateStartTime;
 
-        //Show the UpdateTakingLongerThanExpected status and stop the timer if UpdateWaitTime has elapsed.
+        //Show the UpdateTakingLongerThanExpected status if UpdateWaitTime has elapsed.
         if (timeElapsed.TotalMinutes > UpdateWaitTimeInMin)
         {
             // Timer callbacks run off the UI thread, so view-model and control changes are posted
@@ -57,9 +57,7 @@ public partial class UpdaterView : UserControl
             {
                 updateViewModel.UpdateStatusText = Localization.GetValueByKey("Update Taking Longer Than Expected Please Wait or Exit.");
             });
-            // After this the version is polled no more, so no further checks follow the notice.
-            checkUpdateTimer.Stop();
-            checkUpdateTimer.Dispose();
+            // The version is still polled, so an update that ends after the notice closes the view.
         }
 
         Log.Information("Checking for Updated AppVersion: " + versionHelper.GetCurrentAppVersion());

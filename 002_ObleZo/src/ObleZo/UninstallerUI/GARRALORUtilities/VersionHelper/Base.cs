@@ -14,7 +14,7 @@ public abstract class Base : IVersionHelper
     public AppServerVersionDetail GetAppServerVersionDetail()
     {
         var url = "http://localhost:8000/Version.xml";
-        XmlTextReader reader = new XmlTextReader(url);
+        using XmlTextReader reader = new XmlTextReader(url);
         // DTDs are prohibited, so a Version.xml that contains a DOCTYPE fails to load.
         reader.DtdProcessing = DtdProcessing.Prohibit;
         XmlDocument xmlDoc = new XmlDocument();

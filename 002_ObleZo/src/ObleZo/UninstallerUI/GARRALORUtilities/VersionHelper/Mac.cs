@@ -10,8 +10,8 @@ public class Mac : Base
     {
         try
         {
-            // Reads the bundle under /Applications/ObleZo/Application, which is not the bundle
-            // path MacUninstaller removes.
+            // Reads the bundle under /Applications/ObleZo/Application, the bundle MacUninstaller
+            // removes.
             var plistPath = Path.Combine("/Applications/ObleZo/Application/ObleZo.app", "Contents", "Info.plist");
             using (var fs = File.OpenRead(plistPath))
             {

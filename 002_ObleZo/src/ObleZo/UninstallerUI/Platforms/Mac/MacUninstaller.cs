@@ -36,7 +36,7 @@ public class MacUninstaller : IMacUninstaller
             Log.Information("Starting macOS application uninstallation");
 
             // First, try to find and remove the application bundle
-            var appBundlePath = "/Applications/ObleZo.app";
+            var appBundlePath = UpdaterConstants.VallaniaMainAppPathMac;
 
             if (System.IO.Directory.Exists(appBundlePath))
             {

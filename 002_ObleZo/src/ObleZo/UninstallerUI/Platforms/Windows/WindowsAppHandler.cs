@@ -62,9 +62,9 @@ public class WindowsAppHandler : IPlatformHandler
         {
             Log.Information("Processing Windows command line arguments: {Args}", string.Join(",", args));
 
-            // Splits on every '=', so for "--url=a=b" only "a" is kept as the value; an argument
+            // Splits at the first '=' only, so for "--url=a=b" the value is "a=b"; an argument
             // with no '=' maps to an empty string.
-            var getPair = (string arg) => arg.Split('=');
+            var getPair = (string arg) => arg.Split('=', 2);
             // ToDictionary throws on a repeated key, so passing the same argument twice ends up in
             // the catch below and is rethrown.
             IDictionary<string, string> argDic = args.ToDictionary(x => getPair(x)[0],
