@@ -74,9 +74,9 @@ namespace ObleZo.Updater
 
         public override async Task StopAsync(CancellationToken cancellationToken)
         {
-            await actorSystem.Terminate();
-            // Terminate is awaited first. WhenAny then returns once termination completes or the
-            // host cancels the stop, so a cancelled token stops the wait without an exception.
+            _ = actorSystem.Terminate();
+            // WhenAny returns once termination completes or the host cancels the stop, so a
+            // cancelled token stops the wait without an exception.
             await Task.WhenAny(actorSystem.WhenTerminated, Task.Delay(Timeout.Infinite, cancellationToken));
         }
     }

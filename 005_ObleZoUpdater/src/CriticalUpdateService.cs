@@ -99,9 +99,10 @@ namespace ObleZo.Updater
             if(singleInstanceCheckResponse.IsRunning)
             {
                 logger.LogWarning("An Instance was already running");
-                // When another instance holds the check, this service's actor system is terminated
-                // and nothing is started. The host itself keeps running.
+                // When another instance holds the check, this service's actor system is terminated,
+                // nothing is started and the host is stopped.
                 await StopAsync(stoppingToken);
+                hostApplicationLifetime.StopApplication();
                 return;
             }
 
@@ -110,7 +111,7 @@ namespace ObleZo.Updater
 
         public override async Task StopAsync(CancellationToken cancellationToken)
         {
-            await actorSystem.Terminate().ConfigureAwait(false);
+            _ = actorSystem.Terminate();
             await Task.WhenAny(actorSystem.WhenTerminated, Task.Delay(Timeout.Infinite, cancellationToken));
 
         }

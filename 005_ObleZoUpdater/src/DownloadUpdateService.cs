@@ -95,9 +95,9 @@ namespace ObleZo.Updater
             if (singleInstanceCheckResponse.IsRunning)
             {
                 logger.LogWarning("An Instance was already running");
-                // A second instance shuts down only its own actor system. The host process and any
-                // other hosted services keep running.
+                // A second instance shuts down its own actor system, then stops the host.
                 await StopAsync(stoppingToken);
+                hostApplicationLifetime.StopApplication();
                 return;
             }
 
@@ -106,7 +106,7 @@ namespace ObleZo.Updater
 
         public override async Task StopAsync(CancellationToken cancellationToken)
         {
-            await actorSystem.Terminate().ConfigureAwait(false);
+            _ = actorSystem.Terminate();
             await Task.WhenAny(actorSystem.WhenTerminated, Task.Delay(Timeout.Infinite, cancellationToken));
 
         }

@@ -96,9 +96,10 @@ namespace ObleZo.Updater
             if (singleInstanceCheckResponse.IsRunning)
             {
                 logger.LogWarning("An Instance was already running");
-                // Stops this service's actor system when another instance is running. The install
-                // supervisor never receives Start.
+                // Stops this service's actor system and the host when another instance is running.
+                // The install supervisor never receives Start.
                 await StopAsync(stoppingToken);
+                hostApplicationLifetime.StopApplication();
                 return;
             }
             updaterManagerActorRef.Tell(new Start());
@@ -106,7 +107,7 @@ namespace ObleZo.Updater
 
         public override async Task StopAsync(CancellationToken cancellationToken)
         {
-            await actorSystem.Terminate().ConfigureAwait(false);
+            _ = actorSystem.Terminate();
             await Task.WhenAny(actorSystem.WhenTerminated, Task.Delay(Timeout.Infinite, cancellationToken));
         }
     }

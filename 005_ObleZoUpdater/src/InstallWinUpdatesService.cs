@@ -71,7 +71,7 @@ public class InstallWinUpdatesService : BackgroundService
 
     public override async Task StopAsync(CancellationToken cancellationToken)
     {
-        await actorSystem.Terminate().ConfigureAwait(false);
+        _ = actorSystem.Terminate();
         // Stopping waits for the actor system to terminate, or ends early without an exception if
         // the host cancels the token.
         await Task.WhenAny(actorSystem.WhenTerminated, Task.Delay(Timeout.Infinite, cancellationToken));

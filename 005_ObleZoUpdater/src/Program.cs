@@ -143,6 +143,7 @@ public class Program
         catch (Exception ex)
         {
             Log.Error(ex, "Exception occured while starting host builder service");
+            Environment.ExitCode = -1;
         }
         finally
         {

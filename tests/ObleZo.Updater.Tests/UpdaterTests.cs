@@ -1,4 +1,5 @@
 using System.Text.Json;
+using ObleZo.Updater.Enums;
 
 namespace ObleZo.Updater.Tests;
 
@@ -168,11 +169,37 @@ public class UpdaterTests(UpdaterRun run)
     }
 
     [Fact]
+    public void Critical_update_with_the_manifest_unreachable_reports_it_and_ends()
+    {
+        UpdaterRun.SetInstalledVersion("1.0.0");
+        run.Unpublish();
+
+        var record = Assert.Single(run.Update("--criticalupdate").Tray);
+
+        Assert.Equal("UpdateDownloadResponse", Type(record));
+        Assert.Equal("Failed to retrieve the server version details.", Message(record).GetProperty("errorMessage").GetString());
+    }
+
+    [Theory]
+    [InlineData(ApplicationMode.INSTALLUPDATE)]
+    [InlineData(ApplicationMode.CRITICALUPDATE)]
+    public void A_second_start_while_one_runs_ends_at_once(ApplicationMode mode)
+    {
+        // The machine-wide instance lock, held as the running updater holds it.
+        using var running = new FileStream($"/tmp/oblezo-updater-SYSTEM-{(byte)mode}.lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+
+        var (exitCode, tray) = run.Update("--" + mode.ToString().ToLower());
+
+        Assert.Equal(0, exitCode);
+        Assert.Empty(tray);
+    }
+
+    [Fact]
     public void Updater_mode_has_no_service_and_ends_with_its_logged_error()
     {
         var (exitCode, tray) = run.Update("--updater");
 
-        Assert.Equal(0, exitCode);
+        Assert.NotEqual(0, exitCode);
         Assert.Empty(tray);
         var log = File.ReadAllText(Path.Join(run.Home, "Library", "Logs", "ObleZo", "ObleZo.Updater", "updater.log"));
         Assert.Contains("Exception occured while starting host builder service", log);

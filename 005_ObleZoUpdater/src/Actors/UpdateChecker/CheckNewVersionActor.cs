@@ -115,11 +115,11 @@ public class CheckNewVersionActor : ReceiveActor, IWithUnboundedStash
             else
             {
                 // Off macOS this only notifies the tray and ends; no download is started here, and
-                // IsCriticalUpdate.Value throws if it is null.
+                // a missing IsCriticalUpdate counts as not critical.
                 await trayClient.NotifyUpdateStateAsync(new TrayGrpcServices.UpdateState
                 {
                     IsAvailaible = true,
-                    IsCritical = appServerVersionDetail.Applications.First().IsCriticalUpdate.Value,
+                    IsCritical = appServerVersionDetail.Applications.First().IsCriticalUpdate.GetValueOrDefault(),
                     Version = appServerVersionDetail.Applications.First().Version,
                     ReleaseNote = appServerVersionDetail.Applications.First().ReleaseNote,
                     ErrorCode = 0,

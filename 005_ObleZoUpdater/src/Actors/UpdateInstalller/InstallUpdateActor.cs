@@ -126,11 +126,11 @@ public class InstallUpdateActor : ReceiveActor, IWithUnboundedStash
         catch (Exception e)
         {
             log.Error(e, "Error while installing pkg");
-            // Reads IsCriticalUpdate again, so this report itself throws if the exception happened
-            // before the detail was loaded or its Value is null.
+            // Reads IsCriticalUpdate again; before the detail is loaded, or without the flag, the
+            // update counts as not critical.
             var response = await trayClient.NotifyUpdateInstallResponseAsync(new UpdateInstallResponse
             {
-                IsCritical = appServerVersionDetail.Applications.First().IsCriticalUpdate.Value,
+                IsCritical = appServerVersionDetail?.Applications.First().IsCriticalUpdate ?? false,
                 ErrorCode = 1,
                 ErrorMessage = "Error while installing pkg"
             });
