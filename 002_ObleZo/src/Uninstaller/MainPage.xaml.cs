@@ -7,7 +7,7 @@ namespace Uninstaller
 {
     public partial class MainPage : ContentPage
     {
-        ViewModels.Uninstaller.UninstallerViewModal uninstallerViewModal = new ViewModels.Uninstaller.UninstallerViewModal();
+        ViewModels.Uninstaller.UninstallerViewModel uninstallerViewModel = new ViewModels.Uninstaller.UninstallerViewModel();
         private int exitcode;
         private IQuaneroProcessHelper processHelper = new QuaneroProcessHelperFactory(new Quanero.Sharable.SystemInfo()).Create();
         private IAppInfoFetcher appInfoFetcher = new AppInfoFetcher();
@@ -15,7 +15,7 @@ namespace Uninstaller
 
         public MainPage(bool startUninstallation = false)
         {
-            BindingContext = uninstallerViewModal;
+            BindingContext = uninstallerViewModel;
             InitializeComponent();
             // StartShowingUi assigns hlsAppPath before its first await, so calling it first sets
             // the path before StartUninstallation reads it.
@@ -30,9 +30,9 @@ namespace Uninstaller
         {
             Serilog.Log.Information("StartUninstallation started");
 
-            uninstallerViewModal.IsUninstallStarted = false;
-            uninstallerViewModal.IsUninstalling = true;
-            uninstallerViewModal.IsUninstallFailed = false;
+            uninstallerViewModel.IsUninstallStarted = false;
+            uninstallerViewModel.IsUninstalling = true;
+            uninstallerViewModel.IsUninstallFailed = false;
 
             // Runs on a pool thread because the call blocks until the administrator prompt is
             // answered and the service exits, which would otherwise freeze the UI.
@@ -49,8 +49,8 @@ namespace Uninstaller
             else
             {
                 // show retry
-                uninstallerViewModal.IsUninstallFailed = true;
-                uninstallerViewModal.IsUninstalling = false;
+                uninstallerViewModel.IsUninstallFailed = true;
+                uninstallerViewModel.IsUninstalling = false;
                 UninstallBtn.Text = LocalizationHelper.Localization.GetValueByKey("Retry");
             }
         }

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 
 namespace ObleZo.UninstallerUI.ViewModels
 {
-    public class UninstallerViewModal : INotifyPropertyChanged
+    public class UninstallerViewModel : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         private bool _isUninstallStarted;
@@ -70,7 +70,7 @@ namespace ObleZo.UninstallerUI.ViewModels
         /// </summary>
         public bool IsCancelButtonVisible => IsUninstallFailed || IsUninstallStarted;
 
-        public UninstallerViewModal()
+        public UninstallerViewModel()
         {
             // The cancel button is visible from construction because started is true. The backing
             // fields already default to false, so the next two assignments raise no events.

@@ -23,7 +23,7 @@ public partial class UninstallConfirmationView : UserControl
 {
     public event EventHandler<bool>? ConfirmationCompleted;
 
-    private UninstallerViewModal uninstallerViewModal = new UninstallerViewModal();
+    private UninstallerViewModel uninstallerViewModel = new UninstallerViewModel();
 
     private int exitcode;
 
@@ -36,7 +36,7 @@ public partial class UninstallConfirmationView : UserControl
 
     public UninstallConfirmationView(bool startUninstallation)
     {
-        DataContext = uninstallerViewModal;
+        DataContext = uninstallerViewModel;
         InitializeComponent();
         
         if (startUninstallation)
@@ -52,9 +52,9 @@ public partial class UninstallConfirmationView : UserControl
     private async Task StartUninstallation()
     {
         Log.Information("StartUninstallation started");
-        uninstallerViewModal.IsUninstallStarted = false;
-        uninstallerViewModal.IsUninstalling = true;
-        uninstallerViewModal.IsUninstallFailed = false;
+        uninstallerViewModel.IsUninstallStarted = false;
+        uninstallerViewModel.IsUninstalling = true;
+        uninstallerViewModel.IsUninstallFailed = false;
         
         // The service command blocks until its process exits, so it runs on the thread pool to
         // keep the UI thread free.
@@ -97,8 +97,8 @@ public partial class UninstallConfirmationView : UserControl
         {
             // Hiding the progress state and showing the failed state swaps the row 1 heading to
             // the failure message.
-            uninstallerViewModal.IsUninstallFailed = true;
-            uninstallerViewModal.IsUninstalling = false;
+            uninstallerViewModel.IsUninstallFailed = true;
+            uninstallerViewModel.IsUninstalling = false;
             
             var retryText = GARRALORUtilities.LocalizationHelper.Localization.GetValueByKey("Retry");
             UninstallBtn.Content = retryText;
@@ -229,7 +229,7 @@ public partial class UninstallConfirmationView : UserControl
     {
         Log.Information("Inside IncreaseProgress with increment: {0}", increment);
         
-        double currentProgress = uninstallerViewModal.ProgressValue;
+        double currentProgress = uninstallerViewModel.ProgressValue;
         double durationMs = 500.0;
         
         // Calculate target value
@@ -245,7 +245,7 @@ public partial class UninstallConfirmationView : UserControl
     
     private async Task AnimateProgressTo(double targetValue, uint durationMs)
     {
-        double startValue = uninstallerViewModal.ProgressValue;
+        double startValue = uninstallerViewModel.ProgressValue;
         // Progress is interpolated linearly from the value at call time. Over 500 ms at 16 ms
         // steps, that is about 31 updates.
         double totalChange = targetValue - startValue;
@@ -259,14 +259,14 @@ public partial class UninstallConfirmationView : UserControl
             double progress = Math.Min(1.0, elapsed.TotalMilliseconds / duration.TotalMilliseconds);
             double currentValue = startValue + (totalChange * progress);
             
-            uninstallerViewModal.ProgressValue = currentValue;
+            uninstallerViewModel.ProgressValue = currentValue;
             
             await Task.Delay(16); // 60 FPS approx
         }
         
         // Ensure we end up exactly at the target value
-        uninstallerViewModal.ProgressValue = targetValue;
-        Log.Information("Animation completed. Final progress: {0}", uninstallerViewModal.ProgressValue);
+        uninstallerViewModel.ProgressValue = targetValue;
+        Log.Information("Animation completed. Final progress: {0}", uninstallerViewModel.ProgressValue);
     }
 
 }
