@@ -106,13 +106,13 @@ namespace Uninstaller
             return exitcode;
         }
 
-        private int run(string tempServiceAppPath)
+        private int run(string serviceAppPath)
         {
             Serilog.Log.Information("Inside run");
             string arg = "--uninstaller";
 
             // Use Process to execute a command
-            (int exitCode, string stdOutput, string errOutput) = processHelper.ExecProcess(tempServiceAppPath, new List<string>() { arg });
+            (int exitCode, string stdOutput, string errOutput) = processHelper.ExecProcess(serviceAppPath, new List<string>() { arg });
 
             Serilog.Log.Information($"exit code is {exitCode}");
 

@@ -30,12 +30,12 @@ public partial class LaunchView : UserControl
             var installationDir = appInfoFetcher.InstallLocation;
             // InstallLocation must lack a trailing separator, e.g. "C:\App" gives
             // "C:\App\Application\ObleZo.exe".
-            var tempServiceAppPath = installationDir + @"\Application\ObleZo.exe";
+            var mainAppPath = installationDir + @"\Application\ObleZo.exe";
             // Keeps Process.Start off the UI thread. On Mac the main app's bundle is opened.
             if (new SystemInfo().Platform == PLATFORM.MAC)
                 await Task.Run(() => new QuaneroProcessHelperFactory(new SystemInfo()).Create().RunProcess("open", new List<string> { UpdaterConstants.VallaniaMainAppPathMac }));
             else
-                await Task.Run(() => run(tempServiceAppPath));
+                await Task.Run(() => run(mainAppPath));
             Log.Information("LaunchView: Windows app launched successfully");
 
             // Window.Close must run on the UI thread.
@@ -55,13 +55,13 @@ public partial class LaunchView : UserControl
         }
     }
 
-    private int run(string tempServiceAppPath)
+    private int run(string mainAppPath)
     {
         using var process = new Process
         {
             StartInfo =
             {
-                FileName = tempServiceAppPath,
+                FileName = mainAppPath,
                 Arguments = "",
                 UseShellExecute = false,
                 CreateNoWindow = true

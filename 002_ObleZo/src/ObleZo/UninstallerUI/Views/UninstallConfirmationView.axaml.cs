@@ -209,7 +209,7 @@ public partial class UninstallConfirmationView : UserControl
         return exitcode = proc.ExitCode;
     }
 
-    private int run(string tempServiceAppPath)
+    private int run(string serviceAppPath)
     {
 
 
@@ -217,7 +217,7 @@ public partial class UninstallConfirmationView : UserControl
         var args = "--uninstaller";
 
 
-        (int code, string stdOut, string stdErr) = processHelper.ExecProcess(tempServiceAppPath, new List<string> { args });
+        (int code, string stdOut, string stdErr) = processHelper.ExecProcess(serviceAppPath, new List<string> { args });
         Log.Information($"exit code is " + code);
         return code;
 

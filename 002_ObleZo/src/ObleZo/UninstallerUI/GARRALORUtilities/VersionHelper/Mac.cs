@@ -18,10 +18,10 @@ public class Mac : Base
                 var pList = PList.Load(fs) as DictionaryNode;
                 if (pList != null && pList.ContainsKey("CFBundleShortVersionString"))
                 {
-                    var nameNode = pList["CFBundleShortVersionString"] as StringNode;
+                    var versionNode = pList["CFBundleShortVersionString"] as StringNode;
                     // If the key holds a value that is not a string, the cast gives null and the
                     // NullReferenceException is caught below, so "0.0.0" is returned.
-                    return nameNode.Value;
+                    return versionNode.Value;
                 }
             }
             // "0.0.0" has three parts and is a valid input to CompareAppVersion.

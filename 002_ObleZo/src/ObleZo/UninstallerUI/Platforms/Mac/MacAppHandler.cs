@@ -98,11 +98,11 @@ namespace ObleZo.UninstallerUI.Platforms.Mac
             try
             {
                 Log.Information("Running macOS updater with args: {Args}", string.Join(",", args));
-                var getAppLocation = GetApplicationLocation();
+                var appLocation = GetApplicationLocation();
                 
                 // Any location containing "tmp" counts as the temporary copy. A run from that copy
                 // skips this branch, so it is not copied and relaunched again.
-                if (!getAppLocation.Contains("tmp"))
+                if (!appLocation.Contains("tmp"))
                 {
                     Log.Information("Copying application to temp location for update");
                     Copy(@"/Applications/ObleZo/.Components/Manager/ObleZo Manager.app", TempVallaniaFontManagerRunPath);

@@ -107,22 +107,22 @@ public class MacUninstaller : IMacUninstaller
             var userPrefsPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library/Preferences/com.vallania.fonts.plist");
             // With rm -f, a preference file that is already missing still gives exit code 0, so
             // that case is logged as success.
-            string cmdStr1 = "rm -f '" + userPrefsPath + "'";
-            string command1 = "-c \"" + cmdStr1 + "\"";
+            string prefsCmdStr = "rm -f '" + userPrefsPath + "'";
+            string prefsCommand = "-c \"" + prefsCmdStr + "\"";
 
-            var result = _processHelper.ExecProcess("/bin/bash", [command1]);
-            int exitCode1 = result.Item1;
-            string output1 = result.Item2;
-            string error1 = result.Item3;
+            var result = _processHelper.ExecProcess("/bin/bash", [prefsCommand]);
+            int prefsExitCode = result.Item1;
+            string prefsOutput = result.Item2;
+            string prefsError = result.Item3;
 
-            if (exitCode1 == 0)
+            if (prefsExitCode == 0)
             {
                 Log.Information("Successfully removed user preferences");
             }
             else
             {
                 Log.Warning("Failed to remove user preferences. Exit code: {ExitCode}, Error: {Error}",
-                           exitCode1, error1);
+                           prefsExitCode, prefsError);
             }
         }
         catch (Exception ex)
