@@ -55,7 +55,7 @@ public partial class UpdaterView : UserControl
             // to the dispatcher.
             Dispatcher.UIThread.Post(() =>
             {
-                updateViewModel.UpdateStatusText = Localization.GetValueByKey("Update Taking Longer Than Expected Please Wait or Exit.");
+                updateViewModel.UpdateStatusText = Localization.GetValueByKey(UpdaterConstants.UpdateFailedStateText);
             });
             // The version is still polled, so an update that ends after the notice closes the view.
         }

@@ -12,7 +12,7 @@ public class Mac : Base
         {
             // Reads the bundle under /Applications/ObleZo/Application, the bundle MacUninstaller
             // removes.
-            var plistPath = Path.Combine("/Applications/ObleZo/Application/ObleZo.app", "Contents", "Info.plist");
+            var plistPath = Path.Combine(UpdaterConstants.VallaniaMainAppPathMac, "Contents", "Info.plist");
             using (var fs = File.OpenRead(plistPath))
             {
                 var pList = PList.Load(fs) as DictionaryNode;

@@ -105,7 +105,7 @@ namespace ObleZo.UninstallerUI.Platforms.Mac
                 if (!appLocation.Contains("tmp"))
                 {
                     Log.Information("Copying application to temp location for update");
-                    Copy(@"/Applications/ObleZo/.Components/Manager/ObleZo Manager.app", TempVallaniaFontManagerRunPath);
+                    Copy(UpdaterConstants.GARRALORAppPathMac, TempVallaniaFontManagerRunPath);
                     Start(UpdaterMode);
                     // The copy must finish and the new process start before this call, because
                     // Kill ends the current process and nothing after it runs.
