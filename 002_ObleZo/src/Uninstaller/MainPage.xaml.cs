@@ -123,10 +123,10 @@ namespace Uninstaller
         {
             Serilog.Log.Information("Inside IncreaseProgress");
             double newValue = myProgressBar.Progress;
-            double animationDuration = 500;
+            uint animationDuration = 500;
 
             newValue += increment;
-            await myProgressBar.ProgressTo(newValue, (uint)animationDuration, Easing.Linear);
+            await myProgressBar.ProgressTo(newValue, animationDuration, Easing.Linear);
         }
     }
 }

@@ -56,8 +56,7 @@ namespace ObleZo.UninstallerUI
                     // Any mode not listed falls through to the uninstall confirmation.
                     default:
                         Log.Information("Loading UninstallConfirmationView for uninstaller mode");
-                        var confirmationView = new UninstallConfirmationView();
-                        contentPanel.Children.Add(confirmationView);
+                        contentPanel.Children.Add(new UninstallConfirmationView());
                         break;
                 }
             }

@@ -22,7 +22,6 @@ public class AppInfoFetcher : IAppInfoFetcher
 
     private string AppVersion()
     {
-        var version = Assembly.GetEntryAssembly().GetName().Version?.ToString() ?? "0.0.0.0";
-        return version;
+        return Assembly.GetEntryAssembly().GetName().Version?.ToString() ?? "0.0.0.0";
     }
 }

@@ -230,7 +230,7 @@ public partial class UninstallConfirmationView : UserControl
         Log.Information("Inside IncreaseProgress with increment: {0}", increment);
         
         double currentProgress = uninstallerViewModel.ProgressValue;
-        double durationMs = 500.0;
+        uint durationMs = 500;
         
         // Calculate target value
         double targetProgress = currentProgress + increment;
@@ -240,7 +240,7 @@ public partial class UninstallConfirmationView : UserControl
         Log.Information("Current: {0}, Target: {1}", currentProgress, targetProgress);
         
         // Animate progress update
-        await AnimateProgressTo(targetProgress, (uint)durationMs);
+        await AnimateProgressTo(targetProgress, durationMs);
     }
     
     private async Task AnimateProgressTo(double targetValue, uint durationMs)

@@ -11,7 +11,6 @@ public class Win : Base
     }
     public override string GetCurrentAppVersion()
     {
-        var version = appInfoFetcher.Version;
-        return version;
+        return appInfoFetcher.Version;
     }
 }

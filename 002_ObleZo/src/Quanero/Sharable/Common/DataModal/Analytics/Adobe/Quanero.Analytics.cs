@@ -74,7 +74,6 @@ namespace Quanero.Sharable.Common.DataModal.Analytics.Adobe
 
         private XdmEntity GetXdmEntity()
         {
-            Enum.TryParse(analyticsEvent.Event, out AnalyticsEventName result);
             // A blank event timestamp is replaced with the current UTC time, with millisecond
             // precision and a literal Z suffix.
             return new XdmEntity()
