@@ -15,7 +15,7 @@ namespace Quanero.AnalyticsHttpClient
     /// </summary>
     public class AnalyticsClient : IAnalyticsClient
     {
-        private readonly HttpClient analyticsHttpClient;
+        private readonly HttpClient heapAnalyticsHttpClient;
         private readonly HttpClient adobeAnalyticsHttpClient;
         private readonly AnalyticsConfigOptions analyticsConfigOptions;
         private readonly ILogger<AnalyticsClient> logger;
@@ -25,7 +25,7 @@ namespace Quanero.AnalyticsHttpClient
             IAppConfigManager appConfigManager,
             ILogger<AnalyticsClient> logger)
         {
-            analyticsHttpClient = httpClientFactory.CreateClient("HEAP_ANALYTIC_CLIENT");
+            heapAnalyticsHttpClient = httpClientFactory.CreateClient("HEAP_ANALYTIC_CLIENT");
             adobeAnalyticsHttpClient = httpClientFactory.CreateClient("ADOBE_ANALYTIC_CLIENT");
             // Read once here, so toggling IsEnabled affects only clients created afterwards.
             analyticsConfigOptions = appConfigManager.GetAnalyticsConfigOptions();
@@ -45,7 +45,7 @@ namespace Quanero.AnalyticsHttpClient
             var data = new StringContent(content, Encoding.UTF8, "application/json");
             try
             {
-                var response = await analyticsHttpClient.PostAsync(analyticsHttpClient.BaseAddress, data);
+                var response = await heapAnalyticsHttpClient.PostAsync(heapAnalyticsHttpClient.BaseAddress, data);
                 return response.IsSuccessStatusCode;
             }
             catch (Exception)
