@@ -14,7 +14,7 @@ public class EnvironmentWrapper : IEnvironmentWrapper
     /// <summary>
     /// Ends the process immediately; code after this call does not run.
     /// </summary>
-    public void TerminateApplication(int existCode) => Environment.Exit(existCode);
+    public void TerminateApplication(int exitCode) => Environment.Exit(exitCode);
 
     public string[] GetCommandLineArgs() => Environment.GetCommandLineArgs();
 }

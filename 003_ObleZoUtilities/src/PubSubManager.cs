@@ -19,12 +19,12 @@ public class PubSubManager<K, V> : IPubSubManager<K, V>
 
     public void DeleteSubscriber(K key, V subscriber)
     {
-        var subsribers = GetSubscribersList(key);
-        if (subsribers.Length == 0)
+        var subscribers = GetSubscribersList(key);
+        if (subscribers.Length == 0)
             return;
 
         // Equals is called on each stored subscriber, so a null stored subscriber throws.
-        subscribersMap[key] = subsribers.Where(sub => !sub.Equals(subscriber)).ToArray();
+        subscribersMap[key] = subscribers.Where(sub => !sub.Equals(subscriber)).ToArray();
 
         if (subscribersMap[key].Length == 0)
             subscribersMap.Remove(key);

@@ -9,7 +9,7 @@ namespace ObleZo.Utilities.Abstract
     {
         string GetFolderPath(Environment.SpecialFolder folder);
         string GetBaseDir();
-        void TerminateApplication(int existCode);
+        void TerminateApplication(int exitCode);
         string[] GetCommandLineArgs();
     }
 }

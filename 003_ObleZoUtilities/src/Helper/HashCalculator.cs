@@ -19,7 +19,7 @@ namespace ObleZo.Utilities.Helper
             using (SHA512 shaM = SHA512.Create())
             {
                 var hashedValue = shaM.ComputeHash(data);
-                return EncodeInHexamDecimal(hashedValue);
+                return EncodeInHexadecimal(hashedValue);
             }
         }
 
@@ -27,7 +27,7 @@ namespace ObleZo.Utilities.Helper
         /// Two uppercase hex digits per byte: a 64-byte SHA-512 digest gives 128 characters.
         /// Compare hashes case-insensitively if the other side uses lowercase.
         /// </summary>
-        private static string EncodeInHexamDecimal(byte[] input)
+        private static string EncodeInHexadecimal(byte[] input)
         {
             string hexValue = "";
             foreach (byte b in input) hexValue += b.ToString("X2");
