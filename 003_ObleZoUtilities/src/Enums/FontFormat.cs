@@ -9,13 +9,13 @@ namespace ObleZo.Utilities.Enums
     {
         OTTO = 1,
         WOFF = 2,
-        WOF2 = 3,
+        WOFF2 = 3,
         Unknown = 4
     }
 
     /// <summary>
     /// Unknown is not in this list, so a membership check alone treats Unknown as supported.
     /// </summary>
-    public static readonly FontFormatType[] UnsupportedFormats = new[] { FontFormatType.WOFF, FontFormatType.WOF2 };
+    public static readonly FontFormatType[] UnsupportedFormats = new[] { FontFormatType.WOFF, FontFormatType.WOFF2 };
 }
 }
