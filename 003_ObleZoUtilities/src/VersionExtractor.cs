@@ -43,7 +43,7 @@ namespace ObleZo.Utilities
             // separately.
             if (!string.IsNullOrEmpty(error)) return error;
             
-            var file = GetVersionFile(versionFileName, archive);;
+            var file = GetVersionFile(versionFileName, archive);
 
             if (file is not null)
             {

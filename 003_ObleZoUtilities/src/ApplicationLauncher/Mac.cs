@@ -46,8 +46,7 @@ namespace ObleZo.Utilities.ApplicationLauncher
                 string.Join(" ", args.Select(QuoteForShell));
 
             // Output on stderr counts as failure even when the exit code is 0.
-            var result = processHelper.ExecCommand(openCmd);
-            var (exitCode, _, stdErr) = result;
+            var (exitCode, _, stdErr) = processHelper.ExecCommand(openCmd);
             if (exitCode != 0 || !string.IsNullOrEmpty(stdErr))
             {
                 // Uses stderr as the message when present, otherwise the command and exit code.

@@ -112,8 +112,7 @@ namespace ObleZo.Utilities.Repository
                 // The stored name is upper-cased before parsing, so it matches only upper-case
                 // enum names.
                 var appName = (ApplicationComponent)Enum.Parse(typeof(ApplicationComponent), report.AppName.ToUpper());
-                var returnReport = new InstalledReport(appName, report.Version);
-                return returnReport;
+                return new InstalledReport(appName, report.Version);
             }
             catch
             {
