@@ -9,7 +9,7 @@ using Xunit;
 namespace ObleZo.Utilities.Tests;
 
 /// <summary>
-/// L1 on the Mac branch, joined as the updater joins it, with the launchctl and open stand-ins.
+/// The Mac application launcher, joined as the updater joins it, with the launchctl and open stand-ins.
 /// </summary>
 public class ApplicationLauncherTests : IDisposable
 {

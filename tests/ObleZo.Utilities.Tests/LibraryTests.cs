@@ -9,7 +9,7 @@ using Xunit;
 namespace ObleZo.Utilities.Tests;
 
 /// <summary>
-/// L2 and L3: the plist, version, file, hash, certificate, token, pub-sub and memento helpers.
+/// The plist, version, file, hash, certificate, token, pub-sub and memento helpers.
 /// </summary>
 public class LibraryTests : IDisposable
 {
