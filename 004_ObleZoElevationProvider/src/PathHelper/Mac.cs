@@ -17,7 +17,7 @@ public class Mac : IElevationProviderPathHelper, Quanero.Sharable.Common.Interfa
 
     public string TempPath { get; }
 
-    public string UpadaterPreferencesPlistFilePath => Constants.UpdateCheckerPListPath;
+    public string UpdaterPreferencesPlistFilePath => Constants.UpdateCheckerPListPath;
 
     public string PkgPath => Constants.pkgpath;
 

@@ -16,7 +16,7 @@ public class Win : IElevationProviderPathHelper, Quanero.Sharable.Common.Interfa
 
     public string TempPath { get; }
 
-    public string UpadaterPreferencesPlistFilePath => GetUpadaterPreferencesPlistFilePath();
+    public string UpdaterPreferencesPlistFilePath => GetUpdaterPreferencesPlistFilePath();
 
     public string PkgPath => GetPkgPath();
 
@@ -32,7 +32,7 @@ public class Win : IElevationProviderPathHelper, Quanero.Sharable.Common.Interfa
         AdminConfigPath = GetAdminConfigPath();
     }
 
-    private string GetUpadaterPreferencesPlistFilePath()
+    private string GetUpdaterPreferencesPlistFilePath()
     {
         throw new NotSupportedException("Plist files do not exist on this platform");
     }

@@ -31,7 +31,7 @@ public class PlistActionActor : ReceiveActor
             {
                 {UpdateEnableDisableKeyName, "true"},
             };
-            this.plistHelper.Save(plistData, this.pathHelper.UpadaterPreferencesPlistFilePath);
+            this.plistHelper.Save(plistData, this.pathHelper.UpdaterPreferencesPlistFilePath);
         }
         catch (Exception e)
         {
