@@ -6,9 +6,9 @@ public class UninstallationCleanupResponse
 
     public string ErrorMessage { get; }
 
-    public UninstallationCleanupResponse(int erroCode, string errorMessage)
+    public UninstallationCleanupResponse(int errorCode, string errorMessage)
     {
-        this.ErrorCode = erroCode;
+        this.ErrorCode = errorCode;
         this.ErrorMessage = errorMessage;
     }
 }
