@@ -5,6 +5,7 @@ using Akka.DependencyInjection;
 using Akka.Event;
 using Microsoft.Extensions.Hosting;
 using ObleZo.ElevationProvider.Actors.Messages.Cleanup;
+using ObleZo.Utilities.Constant;
 using ObleZo.Utilities.Enums;
 using Quanero.Plugin.Core;
 using Quanero.Plugin.Core.Interface;
@@ -31,12 +32,12 @@ public class CleanupActionActor : ReceiveActor
             this.pluginManager.CleanPlugins(plugin => true, true);
             this.CleanUpIllustratorPlugin();
             this.applicationLifetime.StopApplication();
-            this.Sender.Tell(new UninstallationCleanupResponse(0, string.Empty));
+            this.Sender.Tell(new UninstallationCleanupResponse(ErrorCodes.SUCCESS, string.Empty));
         }
         catch (Exception ex)
         {
             log.Error(ex, "Error occurred while performing unisntallation cleanup");
-            this.Sender.Tell(new UninstallationCleanupResponse(1, ex.Message));
+            this.Sender.Tell(new UninstallationCleanupResponse(ErrorCodes.UNCATEGORIZED_ERROR_CODE, ex.Message));
         }
     }
 
