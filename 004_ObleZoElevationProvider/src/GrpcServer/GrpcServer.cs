@@ -42,9 +42,9 @@ public class GrpcServer : IGrpcServer, IAsyncCallback
         this.grpcServerHelper.ConfigureListeningOptions(this.serverOptions, this.webHostBuilderWrapper);
 
         this.webHost = this.webHost ?? this.webHostBuilderWrapper.Build();
-        Task t = this.webHost.StartAsync();
+        Task startTask = this.webHost.StartAsync();
         this.OpenConnectionToAll(this.serverOptions.ConnectionEndPoint);
-        await t;
+        await startTask;
     }
 
     public virtual async Task Stop()
