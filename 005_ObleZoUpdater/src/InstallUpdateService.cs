@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging;
 using ObleZo.Actor.Core;
 using ObleZo.Actor.Core.Messages.SingleInstanceManager;
 using ObleZo.Updater.Abstracts;
-using ObleZo.Updater.Actors.UpdateInstalller;
+using ObleZo.Updater.Actors.UpdateInstaller;
 using ObleZo.Utilities.Enums;
 using Start = ObleZo.Actor.Core.Messages.Start;
 

@@ -10,7 +10,7 @@ using Quanero.Download.Actor;
 using Quanero.RestClient.Actor;
 
 using ObleZo.Actor.Core.Messages;
-using ObleZo.Updater.Actors.UpdateInstalller;
+using ObleZo.Updater.Actors.UpdateInstaller;
 using System.IO.Abstractions;
 #endregion
 

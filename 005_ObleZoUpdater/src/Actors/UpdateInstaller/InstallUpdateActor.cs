@@ -12,7 +12,7 @@ using Quanero.IpcClient.Interface;
 using Quanero.Sharable.Common.Interface;
 using TrayGrpcServices;
 
-namespace ObleZo.Updater.Actors.UpdateInstalller;
+namespace ObleZo.Updater.Actors.UpdateInstaller;
 
 public class InstallUpdateActor : ReceiveActor, IWithUnboundedStash
 {

@@ -5,7 +5,7 @@ using Microsoft.Extensions.Hosting;
 using ObleZo.Actor.Core.Messages;
 using ObleZo.Updater.Abstracts;
 
-namespace ObleZo.Updater.Actors.UpdateInstalller
+namespace ObleZo.Updater.Actors.UpdateInstaller
 {
     /// <summary>
     /// Root of the install flow: creates the install actor, forwards Start to it, and stops the
