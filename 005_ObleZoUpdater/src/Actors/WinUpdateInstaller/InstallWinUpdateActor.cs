@@ -7,7 +7,7 @@ using ObleZo.Updater.Interface;
 using Quanero.IpcClient.Interface;
 using Quanero.Sharable.Common.Interface;
 using System.Diagnostics;
-namespace ObleZo.Updater.Mac.Actors.WinUpdateInstaller;
+namespace ObleZo.Updater.Actors.WinUpdateInstaller;
 
     /// <summary>
     /// Windows install path: checks the download URL, runs cleanup, stops the running app and

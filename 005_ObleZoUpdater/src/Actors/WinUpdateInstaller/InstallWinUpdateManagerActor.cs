@@ -1,7 +1,6 @@
 using Akka.Actor;
 using ObleZo.Actor.Core.Messages;
 using ObleZo.Updater.Abstracts;
-using ObleZo.Updater.Mac.Actors.WinUpdateInstaller;
 using Quanero.Sharable.Common.Interface;
 
 namespace ObleZo.Updater.Actors.WinUpdateInstaller;
