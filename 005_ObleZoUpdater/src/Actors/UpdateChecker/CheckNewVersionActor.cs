@@ -58,9 +58,7 @@ public class CheckNewVersionActor : ReceiveActor, IWithUnboundedStash
             if (updateVersionDetail == null || string.IsNullOrEmpty(currentAppVersion))
             {
                 log.Error("CheckNewVersionActor :: Failed to check available version.");
-                // Despite the name, this only notifies the tray; termination is sent separately by
-                // each caller.
-                await NotifyAndTerminateAsync("Failed to check available version");
+                await NotifyCheckFailedAsync("Failed to check available version");
                 parentActor.Tell(new TerminateApplicationMsg());
             }
             else
@@ -71,7 +69,7 @@ public class CheckNewVersionActor : ReceiveActor, IWithUnboundedStash
         catch (Exception ex)
         {
             log.Error(ex, "CheckNewVersionActor :: Failed to check available version with error.");
-            await NotifyAndTerminateAsync("Failed to check available version");
+            await NotifyCheckFailedAsync("Failed to check available version");
             parentActor.Tell(new TerminateApplicationMsg());
         }
         finally
@@ -80,7 +78,7 @@ public class CheckNewVersionActor : ReceiveActor, IWithUnboundedStash
         }
     }
 
-    private async Task NotifyAndTerminateAsync(string errorMessage)
+    private async Task NotifyCheckFailedAsync(string errorMessage)
     {
         await trayClient.NotifyUpdateStateAsync(new TrayGrpcServices.UpdateState
         {
@@ -97,7 +95,7 @@ public class CheckNewVersionActor : ReceiveActor, IWithUnboundedStash
         if (appDetail == null || version == null)
         {
             log.Error("CheckNewVersionActor :: Failed to Parse Xml");
-            await NotifyAndTerminateAsync("Failed to check available version");
+            await NotifyCheckFailedAsync("Failed to check available version");
             parentActor.Tell(new TerminateApplicationMsg());
             return;
         }
