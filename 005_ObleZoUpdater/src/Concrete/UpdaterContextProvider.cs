@@ -50,7 +50,6 @@ public class UpdaterContextProvider : IUpdaterContextProvider
             }
         }
 
-        // Matches DEFAULT_MODE.
-        return ApplicationMode.CHECKUPDATE;
+        return DEFAULT_MODE;
     }
 }
