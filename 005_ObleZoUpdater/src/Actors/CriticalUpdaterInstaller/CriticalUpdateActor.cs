@@ -135,7 +135,7 @@ namespace ObleZo.Updater.Actors.CriticalUpdaterInstaller
             }
             else
             {
-                var response= await trayClient.NotifyUpdateDownloadResponseAsync(new TrayGrpcServices.UpdateDownloadResponse()
+                await trayClient.NotifyUpdateDownloadResponseAsync(new TrayGrpcServices.UpdateDownloadResponse()
                 {
                     IsCritical = true,
                     ErrorCode = (int)DownloadStatus.Failed,

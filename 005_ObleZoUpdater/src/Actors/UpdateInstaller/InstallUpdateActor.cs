@@ -64,7 +64,7 @@ public class InstallUpdateActor : ReceiveActor, IWithUnboundedStash
                 if (!validated)
                 {
                     log.Info("InstallUpdateActor :: Download file is not valid");
-                    var response = await trayClient.NotifyUpdateInstallResponseAsync(new UpdateInstallResponse
+                    await trayClient.NotifyUpdateInstallResponseAsync(new UpdateInstallResponse
                     {
                         IsCritical = appServerVersionDetail.Applications.First().IsCriticalUpdate.Value,
                         ErrorCode = 1,
@@ -104,7 +104,7 @@ public class InstallUpdateActor : ReceiveActor, IWithUnboundedStash
                 {
                     log.Error("InstallUpdateActor :: Not able to send msg to MFEP.");
                     processHelper.KillProcessWithName("ObleZo Manager", sysUserInfo.CurrentUserName);
-                    var trayresponse = await trayClient.NotifyUpdateInstallResponseAsync(new UpdateInstallResponse
+                    await trayClient.NotifyUpdateInstallResponseAsync(new UpdateInstallResponse
                     {
                         IsCritical = appServerVersionDetail.Applications.First().IsCriticalUpdate.Value,
                         ErrorCode = 1,
@@ -115,7 +115,7 @@ public class InstallUpdateActor : ReceiveActor, IWithUnboundedStash
             else
             {
                 log.Info("InstallUpdateActor :: Unable to get app server version detail");
-                var response = await trayClient.NotifyUpdateInstallResponseAsync(new UpdateInstallResponse
+                await trayClient.NotifyUpdateInstallResponseAsync(new UpdateInstallResponse
                 {
                     IsCritical = false,
                     ErrorCode = 1,
@@ -128,7 +128,7 @@ public class InstallUpdateActor : ReceiveActor, IWithUnboundedStash
             log.Error(e, "Error while installing pkg");
             // Reads IsCriticalUpdate again; before the detail is loaded, or without the flag, the
             // update counts as not critical.
-            var response = await trayClient.NotifyUpdateInstallResponseAsync(new UpdateInstallResponse
+            await trayClient.NotifyUpdateInstallResponseAsync(new UpdateInstallResponse
             {
                 IsCritical = appServerVersionDetail?.Applications.First().IsCriticalUpdate ?? false,
                 ErrorCode = 1,

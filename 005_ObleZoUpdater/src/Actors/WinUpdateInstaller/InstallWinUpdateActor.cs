@@ -54,7 +54,7 @@ namespace ObleZo.Updater.Actors.WinUpdateInstaller;
                 {
                     // Exit(0) below ends the process, so the steps after this block are not
                     // reached when the URL is unreachable.
-                    var response = await trayClient.NotifyUpdateInstallResponseAsync(new TrayGrpcServices.UpdateInstallResponse()
+                    await trayClient.NotifyUpdateInstallResponseAsync(new TrayGrpcServices.UpdateInstallResponse()
                     {
                         IsCritical = appServerVersionDetail.Applications.First().IsCriticalUpdate.Value,
                         ErrorCode = 1,
