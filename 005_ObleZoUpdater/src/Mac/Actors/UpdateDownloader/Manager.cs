@@ -27,7 +27,7 @@ public class Manager : ReceiveActor, IWithUnboundedStash
     /// Fixed folder; the whole folder is deleted before a new download when an old zip is present.
     /// </summary>
     private const string DOWNLOAD_LOCATION = "/var/tmp/e550c59c-1b8a-4b47-b63f-dde6ae25a9b1-oblezo";
-    private const string PRODUCT_NAME = "QUANEROInstaller.zip";
+    private const string INSTALLER_ZIP_NAME = "QUANEROInstaller.zip";
 
     private readonly IUtility utility;
     private readonly IFileSystem fileSystem;
@@ -121,7 +121,7 @@ public class Manager : ReceiveActor, IWithUnboundedStash
             EnsureDownloadActorsCreated();
 
             // Clean up existing files
-            var zipFilePath = Path.Combine(DOWNLOAD_LOCATION, PRODUCT_NAME);
+            var zipFilePath = Path.Combine(DOWNLOAD_LOCATION, INSTALLER_ZIP_NAME);
             if (fileSystem.File.Exists(zipFilePath))
             {
                 log.Info("Manager :: File exists, deleting old download");
@@ -173,7 +173,7 @@ public class Manager : ReceiveActor, IWithUnboundedStash
             
             // First() throws on an empty list, which the catch turns into an error notification.
             currentAppDetail = appServerVersionDetail.Applications?.First();
-            var zipFilePath = Path.Combine(DOWNLOAD_LOCATION, PRODUCT_NAME);
+            var zipFilePath = Path.Combine(DOWNLOAD_LOCATION, INSTALLER_ZIP_NAME);
             if (fileSystem.File.Exists(zipFilePath))
             {
                 log.Info("DownloadUpdateActor :: StartDownloadUpdate :: File exists, trying to delete.");
@@ -219,7 +219,7 @@ public class Manager : ReceiveActor, IWithUnboundedStash
     {
         var url = appServerVersionDetail.Applications.First().DownloadUrl;
 
-        var targetPath = Path.Combine(DOWNLOAD_LOCATION, PRODUCT_NAME);
+        var targetPath = Path.Combine(DOWNLOAD_LOCATION, INSTALLER_ZIP_NAME);
         var checkSum = appServerVersionDetail.Applications.First().ZipChecksum;
 
         // An empty URL or checksum is reported as corrupted server XML and ends the application
