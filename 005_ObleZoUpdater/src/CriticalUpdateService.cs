@@ -74,8 +74,8 @@ namespace ObleZo.Updater
             singleInstanceManager = actorSystem.ActorOf(singleInstanceSuperProps,
                 "SingletonManagerActor");
 
-            Props criticalLauncherSupProps = DependencyResolver.For(actorSystem).Props<Actors.CriticalUpdaterInstaller.Supervisor>();
-            criticalUpdateManagerActorRef = actorSystem.ActorOf(criticalLauncherSupProps, "criticalUpdateSupervisorActor");
+            Props criticalUpdateSupervisorProps = DependencyResolver.For(actorSystem).Props<Actors.CriticalUpdaterInstaller.Supervisor>();
+            criticalUpdateManagerActorRef = actorSystem.ActorOf(criticalUpdateSupervisorProps, "criticalUpdateSupervisorActor");
         }
 
         /// <summary>

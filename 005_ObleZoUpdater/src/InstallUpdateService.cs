@@ -82,8 +82,8 @@ namespace ObleZo.Updater
             singleInstanceManager = actorSystem.ActorOf(singleInstanceSuperProps,
                 "SingletonManagerActor");
 
-            Props updaterInstallerSupervisorActor = DependencyResolver.For(actorSystem).Props<Supervisor>();
-            updaterManagerActorRef = actorSystem.ActorOf(updaterInstallerSupervisorActor, "InstallSupervisorActor");
+            Props updaterInstallerSupervisorProps = DependencyResolver.For(actorSystem).Props<Supervisor>();
+            updaterManagerActorRef = actorSystem.ActorOf(updaterInstallerSupervisorProps, "InstallSupervisorActor");
         }
 
 

@@ -48,8 +48,8 @@ namespace ObleZo.Updater.Actors.UpdateChecker
             IActorPathHelper actorPathHelper = sp.GetRequiredService<IActorPathHelper>();
 
             // Create singleton manager actor to ensure only one instance is running
-            Props singleInstancePathProps = ObleZo.Actor.Core.SingleInstanceManager.Supervisor.GetProps(Context.System);
-            singleInstanceManager = Context.ActorOf(singleInstancePathProps, "SingletonManagerActor");
+            Props singleInstanceManagerProps = ObleZo.Actor.Core.SingleInstanceManager.Supervisor.GetProps(Context.System);
+            singleInstanceManager = Context.ActorOf(singleInstanceManagerProps, "SingletonManagerActor");
 
             // The version checker is created first because the enable checker is handed its
             // reference and forwards Start to it.
