@@ -26,12 +26,12 @@ public static class InitializeHelper
         if (commonUtility.ValidateProxyObject(proxy))
         {
             // Username and password from the file are sent to the proxy as network credentials.
-            var p = new WebProxy(proxy.Url)
+            var webProxy = new WebProxy(proxy.Url)
             {
                 Credentials = new NetworkCredential(proxy.Username, proxy.Password)
             };
 
-            handler.Proxy = p;
+            handler.Proxy = webProxy;
             handler.UseProxy = true;
         }
 

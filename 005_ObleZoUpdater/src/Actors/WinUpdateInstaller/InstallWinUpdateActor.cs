@@ -64,8 +64,8 @@ namespace ObleZo.Updater.Actors.WinUpdateInstaller;
                     _environmentExitHelper.Exit(0);
                 }
 
-                var isMfepCleanupSuccessFull = await mfepCleanupHelper.PerformMFEPCleanup();
-                if (!isMfepCleanupSuccessFull)
+                var isMfepCleanupSuccessful = await mfepCleanupHelper.PerformMFEPCleanup();
+                if (!isMfepCleanupSuccessful)
                 {
                     // Thrown so the catch reports the failure to the tray and exits with code 1.
                     throw new InvalidOperationException("Mfep cleanup failed");
