@@ -18,7 +18,7 @@ using Quanero.Sharable.SocketOptions;
 namespace ObleZo.Updater.Tests;
 
 /// <summary>
-/// The Windows install (P4) as Program joins it on Windows: InitializeHelper's Windows service for
+/// The Windows install as Program joins it on Windows: InitializeHelper's Windows service for
 /// --installupdate, with this test's ISystemInfo saying Windows. The rest is what runs here: the
 /// named pipes are Unix sockets, taskkill is replaced by the Mac process helper (no cmd.exe), the
 /// Manager is a script at the path the code builds, and exits are recorded instead of taken.
