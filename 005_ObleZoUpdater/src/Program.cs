@@ -137,8 +137,8 @@ public class Program
 
             var program = new Program(args);
             program.SetupLogger();
-            var host = program.CreateHostBuilder(args);
-            host.Build().Run();
+            var hostBuilder = program.CreateHostBuilder(args);
+            hostBuilder.Build().Run();
         }
         catch (Exception ex)
         {
