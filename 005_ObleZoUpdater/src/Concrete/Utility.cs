@@ -133,11 +133,11 @@ namespace ObleZo.Updater.Concrete
                         
             var version = _buildInfo.Version;
             
-            var split = version.Split('.');
+            var versionParts = version.Split('.');
 
-            var subString = split.Take(3).ToArray();
+            var firstThreeParts = versionParts.Take(3).ToArray();
 
-            return string.Join("", subString);
+            return string.Join("", firstThreeParts);
 
         }
 
