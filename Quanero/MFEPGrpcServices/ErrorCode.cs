@@ -5,5 +5,5 @@ namespace MFEPGrpcServices;
 /// </summary>
 public static class ErrorCode
 {
-    public const int N0Error = 0;
+    public const int NoError = 0;
 }

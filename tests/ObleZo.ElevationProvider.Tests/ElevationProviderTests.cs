@@ -74,7 +74,7 @@ public class ElevationProviderTests
             var response = await new Elevation.ElevationClient(run.Channel).InstallPkgAsync(
                 new RequestInstallPkg { AccessToken = await run.Token() }, deadline: ServiceRun.Deadline());
 
-            Assert.Equal(ErrorCode.N0Error, response.ErrorCode);
+            Assert.Equal(ErrorCode.NoError, response.ErrorCode);
             Assert.True(await run.Stops());
             var until = DateTime.UtcNow + ServiceRun.Wait;
             while (!File.Exists(installed) && DateTime.UtcNow < until) await Task.Delay(100);
@@ -104,7 +104,7 @@ public class ElevationProviderTests
             var response = await new Elevation.ElevationClient(run.Channel).CreatePlistAsync(
                 new RequestCreatePlist { AccessToken = await run.Token() }, deadline: ServiceRun.Deadline());
 
-            Assert.Equal(ErrorCode.N0Error, response.ErrorCode);
+            Assert.Equal(ErrorCode.NoError, response.ErrorCode);
             var quaneroPlist = new Quanero.Sharable.Common.Concrete.PListHelper(new System.IO.Abstractions.FileSystem());
             Assert.Equal("true", quaneroPlist.Read("UpdateCheck", plist));
         }
@@ -200,7 +200,7 @@ public class ElevationProviderTests
         var response = await new Cleanup.CleanupClient(run.Channel).UninstallCleanupAsync(
             new RequestUninstallationCleanup { AccessToken = token }, deadline: ServiceRun.Deadline());
 
-        Assert.Equal(ErrorCode.N0Error, response.ErrorCode);
+        Assert.Equal(ErrorCode.NoError, response.ErrorCode);
         Assert.Empty(Directory.GetFileSystemEntries(run.HostFolder("ILST")));
         Assert.Empty(Directory.GetFileSystemEntries(run.HostFolder("IDSN")));
         Assert.Empty(Directory.GetFileSystemEntries(run.HostFolder("ILST", "Required")));

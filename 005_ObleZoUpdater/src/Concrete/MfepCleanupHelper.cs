@@ -9,6 +9,6 @@ public class MfepCleanupHelper(IMFEPClient mfepClient) : IMfepCleanupHelper
     public async Task<bool> PerformMFEPCleanup()
     {
         var response = await mfepClient.UninstallCleanup(new RequestUninstallationCleanup());
-        return response.ErrorCode == ErrorCode.N0Error;
+        return response.ErrorCode == ErrorCode.NoError;
     }
 }

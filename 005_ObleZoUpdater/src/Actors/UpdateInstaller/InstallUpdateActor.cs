@@ -93,7 +93,7 @@ public class InstallUpdateActor : ReceiveActor, IWithUnboundedStash
                 await Task.Delay(10000);
                 ResponseInstallPkg responseInstallPkg = await mfepClient.InstallPkg(new RequestInstallPkg());
    
-                if (responseInstallPkg.ErrorCode == ErrorCode.N0Error)
+                if (responseInstallPkg.ErrorCode == ErrorCode.NoError)
                 {
                     log.Debug("InstallUpdateActor :: Message Sent Successfully to MFEP.");
                     // Only on success is the main ObleZo process closed; on failure the manager

@@ -86,7 +86,7 @@ namespace Quanero.IpcClient
         {
             var response = await new Authentication.AuthenticationClient(channel.Value)
                 .AuthenticateAsync(new AuthenticationRequest { SecretKey = GrpcConstant.SECRET_KEY_MFEP }, deadline: DateTime.UtcNow.Add(CallTimeout));
-            if (response.ErrorCode != ErrorCode.N0Error)
+            if (response.ErrorCode != ErrorCode.NoError)
                 logger.LogError("MFEPClient :: authentication refused: {ErrorCode} {ErrorMessage}", response.ErrorCode, response.ErrorMessage);
             return response.AccessToken;
         }
