@@ -9,11 +9,11 @@ using Plugin = Quanero.Plugin.Core.Plugin;
 
 namespace ObleZo.ElevationProvider.Tests;
 
-/// <summary>E1-E7 through the running service's gRPC server on its Unix socket.</summary>
+/// <summary>The service's jobs, each through the running service's gRPC server on its Unix socket.</summary>
 public class ElevationProviderTests
 {
     [Fact]
-    public async Task E1_Start_EndsTheElevationClient_ServesOnASocketOpenToAll_ReplacingAStaleSocketFile()
+    public async Task Start_EndsTheElevationClient_ServesOnASocketOpenToAll_ReplacingAStaleSocketFile()
     {
         Process client = null;
         await using var run = await ServiceRun.Start(r =>
@@ -34,7 +34,7 @@ public class ElevationProviderTests
     }
 
     [Fact]
-    public async Task E2_Authentication_GivesATokenForTheSecret_AndCallsWithoutAValidTokenAreRefused()
+    public async Task Authentication_GivesATokenForTheSecret_AndCallsWithoutAValidTokenAreRefused()
     {
         await using var run = await ServiceRun.Start();
         var authentication = new Authentication.AuthenticationClient(run.Channel);
@@ -60,7 +60,7 @@ public class ElevationProviderTests
     }
 
     [Fact]
-    public async Task E3_InstallPkg_RunsTheInstallerOnThePackage_AndTheServiceStops()
+    public async Task InstallPkg_RunsTheInstallerOnThePackage_AndTheServiceStops()
     {
         var backup = Constants.pkgpath + ".testbackup";
         var missing = MissingFolders(Constants.pkgpath);
@@ -90,7 +90,7 @@ public class ElevationProviderTests
     }
 
     [Fact]
-    public async Task E4_CreatePlist_WritesUpdateCheckTrueIntoTheUpdaterPreferences()
+    public async Task CreatePlist_WritesUpdateCheckTrueIntoTheUpdaterPreferences()
     {
         var plist = Constants.UpdateCheckerPListPath;
         var before = File.Exists(plist) ? File.ReadAllBytes(plist) : null;
@@ -117,7 +117,7 @@ public class ElevationProviderTests
     }
 
     [Fact]
-    public async Task E5_PluginActions_ChangeTheHostFoldersAndTheRecord()
+    public async Task PluginActions_ChangeTheHostFoldersAndTheRecord()
     {
         await using var run = await ServiceRun.Start(r => MakePluginSource(r, "ILLUSTRATOR", "v1"));
         var token = await run.Token();
@@ -164,7 +164,7 @@ public class ElevationProviderTests
     }
 
     [Fact]
-    public async Task E5_PluginActions_AnswerFalseWhenTheWorkCannotBeDone()
+    public async Task PluginActions_AnswerFalseWhenTheWorkCannotBeDone()
     {
         await using var run = await ServiceRun.Start(r => MakePluginSource(r, "INDESIGN", "v1"));
         var token = await run.Token();
@@ -182,7 +182,7 @@ public class ElevationProviderTests
     }
 
     [Fact]
-    public async Task E6_UninstallCleanup_RemovesEveryPluginAndTheIllustratorPrerequisites_AndTheServiceStops()
+    public async Task UninstallCleanup_RemovesEveryPluginAndTheIllustratorPrerequisites_AndTheServiceStops()
     {
         await using var run = await ServiceRun.Start(r =>
         {
@@ -208,7 +208,7 @@ public class ElevationProviderTests
     }
 
     [Fact]
-    public async Task E7_FireAndForget_ReachesTheRegisteredCallback()
+    public async Task FireAndForget_ReachesTheRegisteredCallback()
     {
         await using var run = await ServiceRun.Start();
         var received = new TaskCompletionSource<FireAndForgetRequest>();

@@ -16,7 +16,7 @@ using static ObleZo.UninstallerUI.Tests.TestEnvironment;
 namespace ObleZo.UninstallerUI.Tests;
 
 /// <summary>
-/// The jobs U1-U7, each through the program's own views as MainWindow joins them.
+/// The program's jobs, each through the program's own views as MainWindow joins them.
 /// </summary>
 public class ManagerJobTests
 {
@@ -33,7 +33,7 @@ public class ManagerJobTests
         new SingleInstanceManagerFactory(new SystemInfo(), new FileSystem(), new ManagerBuildInfo(), new LoggerConfiguration().CreateLogger()).Create();
 
     [AvaloniaFact]
-    public void U1_SecondStartExitsAtOnceWhileOneRuns()
+    public void SecondStartExitsAtOnceWhileOneRuns()
     {
         var running = NewInstanceManager();
         running.StartManagingSingleInstance(InstanceScope.USER);
@@ -66,7 +66,7 @@ public class ManagerJobTests
     }
 
     [AvaloniaFact]
-    public void U2_ConfirmationShowsQuestionAndCancelCloses()
+    public void ConfirmationShowsQuestionAndCancelCloses()
     {
         Restart("EN");
         var window = new MainWindow();
@@ -81,7 +81,7 @@ public class ManagerJobTests
     }
 
     [AvaloniaFact]
-    public void U3_YesUninstallShowsTheReasonsAndOtherWithItsTextBox()
+    public void YesUninstallShowsTheReasonsAndOtherWithItsTextBox()
     {
         Restart("EN");
         var window = new MainWindow();
@@ -121,7 +121,7 @@ public class ManagerJobTests
     }
 
     [AvaloniaFact]
-    public async Task U4_UninstallSendsTheFeedbackRunsTheServiceAndShowsSuccess()
+    public async Task UninstallSendsTheFeedbackRunsTheServiceAndShowsSuccess()
     {
         var window = await Uninstall("0", [1, 3], "Too slow for me");
         await WaitUntil(() => Find<UninstallSuccessView>(window).Any());
@@ -142,7 +142,7 @@ public class ManagerJobTests
     }
 
     [AvaloniaFact]
-    public async Task U4_FailingServiceShowsTheFailureAndRetry()
+    public async Task FailingServiceShowsTheFailureAndRetry()
     {
         var before = Record("heap.jsonl").Length;
         var window = await Uninstall("3", [], null);
@@ -156,7 +156,7 @@ public class ManagerJobTests
     }
 
     [AvaloniaFact]
-    public async Task U5_UpdaterShowsProgressAndClosesWhenTheInstalledVersionRises()
+    public async Task UpdaterShowsProgressAndClosesWhenTheInstalledVersionRises()
     {
         Restart("EN");
         LayOutInstall("1.0.0");
@@ -175,7 +175,7 @@ public class ManagerJobTests
     }
 
     [AvaloniaFact]
-    public async Task U6_LaunchShowsTheTextStartsTheMainAppAndCloses()
+    public async Task LaunchShowsTheTextStartsTheMainAppAndCloses()
     {
         Restart("EN");
         LayOutInstall();
@@ -187,7 +187,7 @@ public class ManagerJobTests
     }
 
     [AvaloniaFact]
-    public void U7_LocaleFromConfigPicksStringsAndFontAndLogsGoToTheLogPath()
+    public void LocaleFromConfigPicksStringsAndFontAndLogsGoToTheLogPath()
     {
         Restart("DE");
         var window = new MainWindow();
