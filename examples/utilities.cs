@@ -1,8 +1,8 @@
-// Example of the library ObleZo.Utilities, joined as the updater (005) joins it: the real
+// Example of the library ObleZo.Utilities, joined as the updater joins it: the real
 // SystemInfo, process helper, component provider, PListHelper and version helper, on the macOS
 // branch. Run it after the stand-in install is laid out (README, "ObleZo.Utilities example"):
 //   source stubs/setup-mac-layout.sh && dotnet run examples/utilities.cs
-#:project ../003_ObleZoUtilities/ObleZo.Utilities.csproj
+#:project ../ObleZo.Utilities/ObleZo.Utilities.csproj
 
 using System.IO.Abstractions;
 using ObleZo.Utilities.ApplicationLauncher;

@@ -14,10 +14,10 @@
 #     "ObleZo Manager", executable "ObleZo Manager")
 # Usage: source stubs/setup-mac-layout.sh [VERSION]   (default 1.0.0; sourcing keeps the PATH)
 #   or:  bash stubs/setup-mac-layout.sh [VERSION] and use the PATH line it prints.
-# The Manager is taken from MANAGER_BUILD_DIR, default the Debug build output of 002_ObleZo.
+# The Manager is taken from MANAGER_BUILD_DIR, default the Debug build output of ObleZo.UninstallerUI.
 stubs="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 version="${1:-1.0.0}"
-manager_build="${MANAGER_BUILD_DIR:-$stubs/../002_ObleZo/bin/Debug/net10.0}"
+manager_build="${MANAGER_BUILD_DIR:-$stubs/../ObleZo.UninstallerUI/bin/Debug/net10.0}"
 root=/Applications/ObleZo
 
 app="$root/Application/ObleZo.app/Contents"
@@ -62,7 +62,7 @@ if [[ -x "$manager_build/ObleZo Manager" ]]; then
   mkdir -p "$manager"
   cp -a "$manager_build/." "$manager/"
 else
-  echo "no built ObleZo Manager in $manager_build: run dotnet build 002_ObleZo/ObleZo.UninstallerUI.csproj" >&2
+  echo "no built ObleZo Manager in $manager_build: run dotnet build ObleZo.UninstallerUI/ObleZo.UninstallerUI.csproj" >&2
 fi
 
 [[ -e /usr/bin/open ]] || install -m 755 "$stubs/bin/open" /usr/bin/open

@@ -82,7 +82,7 @@ public sealed class UpdaterRun : IDisposable
     public (int ExitCode, List<JsonElement> Tray) Update(params string[] args)
     {
         var before = TrayRecords().Count;
-        using var updater = Start(Dll("005_ObleZoUpdater", "ObleZo.Updater"), args);
+        using var updater = Start(Dll("ObleZo.Updater", "ObleZo.Updater"), args);
         if (!updater.WaitForExit(Wait))
         {
             updater.Kill(true);
@@ -91,7 +91,7 @@ public sealed class UpdaterRun : IDisposable
         return (updater.ExitCode, TrayRecords().Skip(before).ToList());
     }
 
-    /// <summary>Starts the elevation provider (004) on the socket folder, with its plugin folders in the temporary folder.</summary>
+    /// <summary>Starts the elevation provider on the socket folder, with its plugin folders in the temporary folder.</summary>
     public Process StartElevationProvider()
     {
         var socket = Path.Join(Sockets, GrpcConstant.CONNECTION_END_POINT);
@@ -103,7 +103,7 @@ public sealed class UpdaterRun : IDisposable
             DataFolder = Path.Join(Folder, "plugin-data"),
             Hosts = new Dictionary<string, object> { ["ILST"] = new { PluginFolder = Path.Join(Folder, "ILST") } }
         }));
-        var provider = Start(Dll("004_ObleZoElevationProvider", "ObleZo.ElevationProvider"), $"--PluginSettings={settings}");
+        var provider = Start(Dll("ObleZo.ElevationProvider", "ObleZo.ElevationProvider"), $"--PluginSettings={settings}");
         WaitFor(() => File.Exists(socket) ? "" : null, Wait);
         return provider;
     }

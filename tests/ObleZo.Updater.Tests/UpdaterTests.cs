@@ -5,7 +5,7 @@ namespace ObleZo.Updater.Tests;
 
 /// <summary>
 /// Each mode of the updater run from its start (the built program, as a user runs it) against the
-/// stand-in update server and tray, and for installs the elevation provider (004).
+/// stand-in update server and tray, and for installs the elevation provider.
 /// </summary>
 [Collection(MacPathsCollection.Name)]
 public class UpdaterTests(UpdaterRun run)
