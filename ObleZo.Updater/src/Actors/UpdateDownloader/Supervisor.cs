@@ -7,8 +7,7 @@ using ObleZo.Actor.Core.Messages;
 namespace ObleZo.Updater.Actors.UpdateDownloader
 {
     /// <summary>
-    /// Root of the download flow; its child is named "DwonloadControllerActor", and any change to
-    /// that name changes the child's actor path.
+    /// Root of the download flow; its child is the download manager, "DownloadControllerActor".
     /// </summary>
     public class Supervisor : ReceiveActor
     {
@@ -19,7 +18,7 @@ namespace ObleZo.Updater.Actors.UpdateDownloader
         public Supervisor(IServiceProvider sp)
         {
             hostApplicationLifetime = sp.GetRequiredService<IHostApplicationLifetime>();
-            downloadManagerActor = Context.ActorOf(ObleZo.Updater.Mac.Actors.UpdateDownloader.Manager.GetProps(sp), "DwonloadControllerActor");
+            downloadManagerActor = Context.ActorOf(ObleZo.Updater.Mac.Actors.UpdateDownloader.Manager.GetProps(sp), "DownloadControllerActor");
 
             Receive<Start>(HandleStartMsg);
             Receive<TerminateApplicationMsg>(HandleTerminateApplicationMsg);
