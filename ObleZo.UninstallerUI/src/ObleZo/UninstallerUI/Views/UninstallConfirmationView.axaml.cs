@@ -79,8 +79,8 @@ public partial class UninstallConfirmationView : UserControl
                     new MacUninstaller(processHelper).UninstallApp();
                     return;
                 }
-                IWinUninstaller winUninstal = new WinUninstaller();
-                winUninstal.UninstallApp();
+                IWinUninstaller winUninstaller = new WinUninstaller();
+                winUninstaller.UninstallApp();
             });
             await IncreaseProgress(1.0);
             
