@@ -11,13 +11,13 @@ namespace Uninstaller
         private int exitcode;
         private IQuaneroProcessHelper processHelper = new QuaneroProcessHelperFactory(new Quanero.Sharable.SystemInfo()).Create();
         private IAppInfoFetcher appInfoFetcher = new AppInfoFetcher();
-        private string? hlsAppPath;
+        private string? serviceAppPath;
 
         public MainPage(bool startUninstallation = false)
         {
             BindingContext = uninstallerViewModel;
             InitializeComponent();
-            // StartShowingUi assigns hlsAppPath before its first await, so calling it first sets
+            // StartShowingUi assigns serviceAppPath before its first await, so calling it first sets
             // the path before StartUninstallation reads it.
             if (startUninstallation)
             {
@@ -36,7 +36,7 @@ namespace Uninstaller
 
             // Runs on a pool thread because the call blocks until the administrator prompt is
             // answered and the service exits, which would otherwise freeze the UI.
-            exitcode = await Task.Run(() => ExecuteCommandWithAdmin(hlsAppPath));
+            exitcode = await Task.Run(() => ExecuteCommandWithAdmin(serviceAppPath));
 
             // Any nonzero exit code, from the service or osascript, shows the retry state.
             if (exitcode == 0)
@@ -59,7 +59,7 @@ namespace Uninstaller
         {
             Serilog.Log.Information("StartShowingUi started");
             // Fetch info for service
-            hlsAppPath = "/Applications/Vallania Fonts/.Components/Services/CoreServices/ObleZoService";
+            serviceAppPath = "/Applications/Vallania Fonts/.Components/Services/CoreServices/ObleZoService";
 
             // The bar starts at 0.2; success later adds 1, asking for 1.2.
             await IncreaseProgress(0.2);
@@ -109,10 +109,9 @@ namespace Uninstaller
         private int run(string serviceAppPath)
         {
             Serilog.Log.Information("Inside run");
-            string arg = "--uninstaller";
 
             // Use Process to execute a command
-            (int exitCode, string stdOutput, string errOutput) = processHelper.ExecProcess(serviceAppPath, new List<string>() { arg });
+            (int exitCode, string stdOutput, string errOutput) = processHelper.ExecProcess(serviceAppPath, new List<string>() { "--uninstaller" });
 
             Serilog.Log.Information($"exit code is {exitCode}");
 

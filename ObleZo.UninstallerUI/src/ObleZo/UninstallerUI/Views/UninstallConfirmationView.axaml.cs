@@ -27,7 +27,7 @@ public partial class UninstallConfirmationView : UserControl
 
     private int exitcode;
 
-    string hlsAppPath = string.Empty;
+    string serviceAppPath = string.Empty;
 
 
     private readonly IQuaneroProcessHelper processHelper = new QuaneroProcessHelperFactory(new Quanero.Sharable.SystemInfo()).Create();
@@ -41,7 +41,7 @@ public partial class UninstallConfirmationView : UserControl
         
         if (startUninstallation)
         {
-            // This must run before StartUninstallation: it assigns hlsAppPath synchronously,
+            // This must run before StartUninstallation: it assigns serviceAppPath synchronously,
             // before its first await, so run() receives the service path. It also moves the bar
             // from 0 to 0.2.
             StartShowingUi();
@@ -60,7 +60,7 @@ public partial class UninstallConfirmationView : UserControl
         // keep the UI thread free.
         exitcode = await Task.Run(() =>
         {
-            return run(hlsAppPath);
+            return run(serviceAppPath);
         });
         
         
@@ -112,7 +112,7 @@ public partial class UninstallConfirmationView : UserControl
     {
         Log.Information("StartShowingUi started");
         string installationDir = appInfoFetcher.InstallLocation;
-        hlsAppPath = new Quanero.Sharable.SystemInfo().Platform == PLATFORM.MAC
+        serviceAppPath = new Quanero.Sharable.SystemInfo().Platform == PLATFORM.MAC
             ? MacAppHandler.UninstallerHelperExecPath
             : installationDir + "\\.Components\\Services\\CoreServices\\ObleZoService.exe";
         await IncreaseProgress(0.2);
@@ -214,10 +214,9 @@ public partial class UninstallConfirmationView : UserControl
 
 
         Log.Information($"Inside run");
-        var args = "--uninstaller";
 
 
-        (int code, string stdOut, string stdErr) = processHelper.ExecProcess(serviceAppPath, new List<string> { args });
+        (int code, string stdOut, string stdErr) = processHelper.ExecProcess(serviceAppPath, new List<string> { "--uninstaller" });
         Log.Information($"exit code is " + code);
         return code;
 
