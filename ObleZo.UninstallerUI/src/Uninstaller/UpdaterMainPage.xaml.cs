@@ -68,8 +68,8 @@ namespace Uninstaller
 			var toProgress = updaterProgressBar.Progress;
 			toProgress += 0.01;
 			// A 1 ms animation makes each step an immediate jump.
-			uint rate = 1;
-			await updaterProgressBar.ProgressTo(toProgress, rate, Easing.Linear);
+			uint animationDuration = 1;
+			await updaterProgressBar.ProgressTo(toProgress, animationDuration, Easing.Linear);
 		}
 	}
 }

@@ -71,8 +71,8 @@ namespace ObleZo.UninstallerUI.ViewModels
 
             // Options appear in the enumeration order of Resources, not in the order of
             // FeedBackOptionKeys. ToDictionary throws if two matched entries share a key.
-            Dictionary<string, string> feedbackOptions = GARRALORUtilities.LocalizationHelper.Localization.Resources.Where(kv => FeedBackOptionKeys.Contains((string)kv.Key))
-            .ToDictionary(kv => (string)kv.Key, kv => (string)kv.Value);
+            Dictionary<string, string> feedbackOptions = GARRALORUtilities.LocalizationHelper.Localization.Resources.Where(kv => FeedBackOptionKeys.Contains(kv.Key))
+            .ToDictionary(kv => kv.Key, kv => kv.Value);
             // Only the localized text is kept. SendAnalytics recovers the key from that text.
             FeedbackOptions = new ObservableCollection<FeedbackOption>(feedbackOptions.Select(kv => new FeedbackOption { Text = kv.Value, IsChecked = false }));
         }
@@ -99,7 +99,7 @@ namespace ObleZo.UninstallerUI.ViewModels
 
         private async Task SendAnalyticsEvent(string userJustification, string otherJustification)
         {
-            var appDetails = new AnalyticsProperties()
+            var analyticsProperties = new AnalyticsProperties()
             {
                 OS = systemInfo.Platform.ToString(),
                 OsVersion = systemInfo.OsVersion,
@@ -113,7 +113,7 @@ namespace ObleZo.UninstallerUI.ViewModels
 
             var appEvents = new List<AnalyticsEvent>()
             {
-                new(systemInfo.MachineId, AnalyticsEventName.UninstallObleZo, appDetails)
+                new(systemInfo.MachineId, AnalyticsEventName.UninstallObleZo, analyticsProperties)
             };
 
             // Properties whose value is null are omitted from the JSON.

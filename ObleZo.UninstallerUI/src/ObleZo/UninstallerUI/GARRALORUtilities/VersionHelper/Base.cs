@@ -13,8 +13,7 @@ public abstract class Base : IVersionHelper
     public abstract string GetCurrentAppVersion();
     public AppServerVersionDetail GetAppServerVersionDetail()
     {
-        var url = "http://localhost:8000/Version.xml";
-        using XmlTextReader reader = new XmlTextReader(url);
+        using XmlTextReader reader = new XmlTextReader("http://localhost:8000/Version.xml");
         // DTDs are prohibited, so a Version.xml that contains a DOCTYPE fails to load.
         reader.DtdProcessing = DtdProcessing.Prohibit;
         XmlDocument xmlDoc = new XmlDocument();
