@@ -58,7 +58,7 @@ public class Program
     private readonly Quanero.Sharable.Common.Interface.IPathHelper quaneroPathHelper;
     private readonly IConfiguration config;
     private readonly ObleZo.Utilities.Abstract.IPListHelper pListHelper;
-    private readonly IAppConfigManager hlsConfigManager;
+    private readonly IAppConfigManager appConfigManager;
     private readonly IHttpHeadersRegistry httpHeadersRegistry;
     private readonly IConfigHelper configHelper;
     private readonly ISysUserInfo sysUserInfo;
@@ -93,11 +93,11 @@ public class Program
         IVersionHelperFactory versionHelperFactory = new ObleZo.Utilities.VersionHelper.Factory(systemInfo, buildInfo);
         versionHelper = versionHelperFactory.Create();
 
-        Quanero.Sharable.Common.Interface.IPListHelper pListHelperSh = new Quanero.Sharable.Common.Concrete.PListHelper(fileSystem);
+        Quanero.Sharable.Common.Interface.IPListHelper quaneroPListHelper = new Quanero.Sharable.Common.Concrete.PListHelper(fileSystem);
         IRegistryService registryService = new RegistryService();
         // The settings managers have to be created before the path helper factory. The workspace
         // path is read from them and, on first run, written back to them.
-        var quaneroSettingsManagerFactory = new SettingsManagerFactory(systemInfo, pListHelperSh, buildInfo, registryService);
+        var quaneroSettingsManagerFactory = new SettingsManagerFactory(systemInfo, quaneroPListHelper, buildInfo, registryService);
         quaneroUserSettingsManager = quaneroSettingsManagerFactory.CreateUserSettingsManager();
         quaneroSystemSettingsManager = quaneroSettingsManagerFactory.CreateSystemSettingsManager();
 
@@ -114,8 +114,8 @@ public class Program
             installationIdProvider, new UserInfo());
         logger = loggerFactory.GetLogger();
 
-        hlsConfigManager = new AppConfigManager(config);
-        var factory = new ApplicationComponentProviderFactory(buildInfo, pListHelperSh);
+        appConfigManager = new AppConfigManager(config);
+        var factory = new ApplicationComponentProviderFactory(buildInfo, quaneroPListHelper);
         applicationComponentProvider = factory.Create(systemInfo.Platform);
     }
 
@@ -193,7 +193,7 @@ public class Program
             .ConfigureServices((hostContext, services) =>
             {
                 services.AddSingleton<IHttpHeadersRegistry>(httpHeadersRegistry);
-                services.AddSingleton<IAppConfigManager>(hlsConfigManager);
+                services.AddSingleton<IAppConfigManager>(appConfigManager);
                 services.AddTransient<HttpHeaderHandler>();
                 services.AddTransient<ICommonUtility>(provider => {
                     var logger = provider.GetRequiredService<Microsoft.Extensions.Logging.ILogger<CommonUtility>>();
