@@ -84,7 +84,7 @@ namespace ObleZo.Updater.Concrete
                 var checksumXml = appNode.SelectSingleNode("Checksum");
                 var zipChecksumXml = appNode.SelectSingleNode("ZipChecksum");
 
-                var appDetail = new AppServerVersionDetail()
+                return new AppServerVersionDetail()
                 { Applications = [new Application()
                 {
                     // Only the first Application element is read. ReleaseNote keeps its inner
@@ -98,9 +98,6 @@ namespace ObleZo.Updater.Concrete
                     Checksum = checksumXml.InnerText.ToLower(),
                     ZipChecksum = zipChecksumXml.InnerText.ToLower()
                 }]};
-
-                return appDetail;
-
 
             }
             catch(Exception ex)

@@ -49,7 +49,7 @@ public class Mac : IUpdaterPathHelper, ObleZo.Utilities.Abstract.IPathHelper, Qu
 
     private string GetLogPath()
     {
-        // The log file name depends on the mode. For example, mode Install gives "install.log"
+        // The log file name depends on the mode. For example, mode INSTALLUPDATE gives "installupdate.log"
         // under ~/Library/Logs/<ApplicationName>/<Name>/.
         var mode = _applicationContext.Mode.ToString().ToLower();
 

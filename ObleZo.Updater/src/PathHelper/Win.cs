@@ -66,7 +66,7 @@ public class Win : IUpdaterPathHelper, ObleZo.Utilities.Abstract.IPathHelper, Qu
     {
         var mode = _applicationContext.Mode.ToString().ToLower();
 
-        // With mode Check, the log file is <log data path>/logs/<Name>/check.log.
+        // With mode CHECKUPDATE, the log file is <log data path>/logs/<Name>/checkupdate.log.
         return Path.Join(PathHelperWin.GetLogDataPath(_buildInfo), "logs", _buildInfo.Name, mode + ".log");
     }
         
