@@ -23,40 +23,40 @@ namespace ObleZo.ElevationProvider.Actors.CommandExecutioner
 
         public void HandlePluginActionCommand(PluginAction pluginAction)
         {
-            var p = pluginAction.Plugin;
+            var plugin = pluginAction.Plugin;
             try
             {
                 switch (pluginAction.Method)
                 {
                     case Quanero.Plugin.Core.PluginActionTypes.Install:
-                        pluginManager.Install(p);
+                        pluginManager.Install(plugin);
                         // Success is read back from the plugin's own state after the call, not
                         // from a return value.
-                        Sender.Tell(p.IsInstalled);
+                        Sender.Tell(plugin.IsInstalled);
                         break;
                     case Quanero.Plugin.Core.PluginActionTypes.Uninstall:
-                        pluginManager.Uninstall(p);
+                        pluginManager.Uninstall(plugin);
                         // Uninstall and Disable report success as the negated flag, so true means
                         // the state was cleared.
-                        Sender.Tell(!p.IsInstalled);
+                        Sender.Tell(!plugin.IsInstalled);
                         break;
                     case Quanero.Plugin.Core.PluginActionTypes.Enable:
-                        pluginManager.Enable(p);
-                        Sender.Tell(p.IsEnabled);
+                        pluginManager.Enable(plugin);
+                        Sender.Tell(plugin.IsEnabled);
                         break;
                     case Quanero.Plugin.Core.PluginActionTypes.Disable:
-                        pluginManager.Disable(p);
-                        Sender.Tell(!p.IsEnabled);
+                        pluginManager.Disable(plugin);
+                        Sender.Tell(!plugin.IsEnabled);
                         break;
                     case Quanero.Plugin.Core.PluginActionTypes.CopyPrerequisitesFiles:
-                        Sender.Tell(pluginManager.CopyPrerequisitesFiles(p));
+                        Sender.Tell(pluginManager.CopyPrerequisitesFiles(plugin));
                         break;
                     case Quanero.Plugin.Core.PluginActionTypes.DeletePrerequisitesFiles:
-                        Sender.Tell(pluginManager.DeletePrerequisitesFiles(p));
+                        Sender.Tell(pluginManager.DeletePrerequisitesFiles(plugin));
                         break;
                     case Quanero.Plugin.Core.PluginActionTypes.Update:
-                        pluginManager.Update(p);
-                        Sender.Tell(p.IsUpdated);
+                        pluginManager.Update(plugin);
+                        Sender.Tell(plugin.IsUpdated);
                         break;
                     default:
                         // No reply is sent here, so a caller waiting on Ask will time out.
@@ -69,7 +69,7 @@ namespace ObleZo.ElevationProvider.Actors.CommandExecutioner
                 // Any exception from the manager becomes a false reply, so callers cannot tell a
                 // failure from a state that simply did not change.
                 Sender.Tell(false);
-                log.Error(exception, $"Failed : {p.PluginId} {p.HostId} {pluginAction.Method} {p.Version} ");
+                log.Error(exception, $"Failed : {plugin.PluginId} {plugin.HostId} {pluginAction.Method} {plugin.Version} ");
             }
         }
 
