@@ -18,8 +18,8 @@ public class CertificateValidator(IQuaneroProcessHelper processHelper) : ICertif
 
         // Passes when the certificate chain, not the package line that echoes the path, names the
         // expected signer, in any letter case.
-        var chain = stdOut.IndexOf("Certificate Chain:", StringComparison.Ordinal);
-        return chain >= 0 && stdOut[chain..].Contains(ExpectedCertName, StringComparison.OrdinalIgnoreCase);
+        var chainStart = stdOut.IndexOf("Certificate Chain:", StringComparison.Ordinal);
+        return chainStart >= 0 && stdOut[chainStart..].Contains(ExpectedCertName, StringComparison.OrdinalIgnoreCase);
     }
 
     /// <summary>

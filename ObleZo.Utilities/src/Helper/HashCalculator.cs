@@ -16,10 +16,9 @@ namespace ObleZo.Utilities.Helper
             // Input is encoded as UTF-8, so non-ASCII text hashes differently than it would under
             // another encoding.
             var data = Encoding.UTF8.GetBytes(input);
-            using (SHA512 shaM = SHA512.Create())
+            using (SHA512 sha512 = SHA512.Create())
             {
-                var hashedValue = shaM.ComputeHash(data);
-                return EncodeInHexadecimal(hashedValue);
+                return EncodeInHexadecimal(sha512.ComputeHash(data));
             }
         }
 
