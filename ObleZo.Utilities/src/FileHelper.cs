@@ -30,9 +30,8 @@ public class FileHelper(IFileSystem fileSystem) : IFileHelper
             // Opens the file through the real disk, not through the injected file system.
             using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
-                var hash = md5.ComputeHash(stream);
                 // Lowercase hex with no dashes, 32 characters for the 16-byte hash.
-                return BitConverter.ToString(hash).Replace("-", "").ToLower();
+                return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToLower();
             }
         }
     }

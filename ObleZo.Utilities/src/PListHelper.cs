@@ -37,9 +37,7 @@ public class PListHelper(IFileSystem fileSystem, IQuaneroProcessHelper processHe
         var rootNode = ReadExistingNode(filePath) ?? new DictionaryNode();
         foreach (var keyValuePair in plistDict)
         {
-            var key = keyValuePair.Key;
-            var valueNode = new StringNode(keyValuePair.Value);
-            rootNode[key] = valueNode;
+            rootNode[keyValuePair.Key] = new StringNode(keyValuePair.Value);
         }
 
         // Create truncates the file, so the merged tree must be built before this point.

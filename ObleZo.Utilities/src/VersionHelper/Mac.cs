@@ -9,7 +9,7 @@ namespace ObleZo.Utilities.VersionHelper
         public override string GetCurrentAppVersion()
         {
             // The install path is fixed, so an app moved elsewhere makes OpenRead throw.
-            var infoPlistFile = Path.Combine("/Applications/ObleZo/Application/ObleZo.app", "Contents", "Info.plist");
+            var infoPlistFile = Path.Combine(Constants.VallaniaMainAppPathMac, "Contents", "Info.plist");
             using (var stream = File.OpenRead(infoPlistFile))
             {
                 if (PList.Load(stream) is DictionaryNode doc && doc.ContainsKey("CFBundleShortVersionString"))
